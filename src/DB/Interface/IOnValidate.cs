@@ -1,0 +1,9 @@
+namespace Alnovo.DB.Interface {
+    public interface IOnValidate {
+
+        /// <summary>
+        /// Returning false stops the save.
+        /// </summary>
+        bool OnValidate();
+    }
+}
