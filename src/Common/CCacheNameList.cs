@@ -2,7 +2,6 @@ using System ;
 using System.Collections ;
 using System.Collections.Generic ;
 using Alnovo.Threading ;
-using Alnovo.Collections ;
 using System.Web ;
 using System.Web.Caching ;
 

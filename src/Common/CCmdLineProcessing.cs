@@ -123,14 +123,14 @@ namespace Alnovo.Common
             
             // _c_file_not_exists is never returned here; a missing file shows up as a start
             // failure.
-            Process p;
+            System.Diagnostics.Process p;
 
             try
             {
                 if (sParameter != string.Empty)
-                    p = Process.Start(sCmdLine,sParameter); 
+                    p = System.Diagnostics.Process.Start(sCmdLine,sParameter); 
                 else 
-                    p = Process.Start(sCmdLine);
+                    p = System.Diagnostics.Process.Start(sCmdLine);
             }
             catch (System.Exception x)
             {

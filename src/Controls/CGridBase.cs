@@ -11,11 +11,6 @@ namespace Alnovo.Controls
     using Alnovo.Security;
 
 
-    /// <summary>
-    /// Raised once after every data row has been written, with the row count of the table that was
-    /// rendered.
-    /// </summary>
-    public delegate void OnOnCompleteRenderRowsHandler( int iRows);
 
 
     /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
+using System.Web.UI;
 using System.Web.UI.WebControls;
 using Alnovo.Common;
 using System.ComponentModel;

@@ -1,7 +1,7 @@
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Alnovo.Common;
-using Alnovo.Common.CDbFuncs;
+using static Alnovo.Common.CDbFuncs;
 
 namespace Alnovo.Controls
 {

@@ -3,7 +3,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 
 using Alnovo.Common;
-using Alnovo.Data;
 
 namespace Alnovo.Controls
 {

@@ -1,5 +1,4 @@
 using System;
-using Alnovo.Common.ExtMethod;
 using Alnovo.Threading;
 
 namespace Alnovo.Process

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text;
-using Alnovo.Common.ExtMethod;
 
 namespace Alnovo.Process
 {

@@ -1,6 +1,5 @@
 using System;
 
-using Alnovo.Util;
 
 namespace Alnovo.Schedule {
     /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using Alnovo.DB.Data;
 
 namespace Alnovo.DB.DataLib
 {

@@ -1,6 +1,4 @@
 using System;
-using Alnovo.DB.Data;
-using Alnovo.Core;
 
 namespace Alnovo.DB.DataLib
 {

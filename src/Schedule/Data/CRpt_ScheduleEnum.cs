@@ -3,7 +3,6 @@ using System.Runtime.Serialization.Formatters.Binary;
 using Alnovo.DB.DataLib;
 using Alnovo.DB.OODB;
 using Alnovo.DB.Interface;
-using Alnovo.Security.LanguageService;
 
 
 namespace Alnovo.Schedule.Data {
