@@ -161,6 +161,16 @@ namespace Alnovo.Common
             }
         }
 
+        public static void AppendToWhereIfNotEmpty(this StringBuilder where, long fld_value, string fld_name)
+        {
+            fld_value.AppendToWhereIfNotEmpty(where, fld_name);
+        }
+
+        public static void AppendToWhereIfNotEmpty(this StringBuilder where, string fld_value, string fld_name)
+        {
+            fld_value.AppendToWhereIfNotEmpty(where, fld_name);
+        }
+
         public static void AppendWHERE_clause(this StringBuilder where)
         {
             if (where.Length > 0)

@@ -195,6 +195,12 @@ namespace Alnovo.Common
             CFuncs.EmptyStringBuilder(sb);
         }
 
+        /// <summary>
+        /// Each word starts with a capital: "is not" gives "Is Not".
+        /// </summary>
+        public static string ToProperStr(this string str) { return System.Globalization.CultureInfo.CurrentCulture.TextInfo.ToTitleCase(CFuncs.ToStr(str).ToLower()); }
+        public static string FmtTimeSpan(this TimeSpan ts) { return CFuncs.FmtTimeSpan(ts); }
+        public static bool IsFileExists(this string file_name) { return CFuncs.IsFileExists(file_name); }
         public static string Right(this string str, int iLength) { return CFuncs.Right(str, iLength); }
         public static string Left(this string str, int iLength) { return CFuncs.Left(str, iLength); }
         /// <summary>
@@ -483,6 +489,26 @@ namespace Alnovo.Common
         public static object _GetPropValue(this object obj, string prop_name)
         {
             return CFuncs.Class_GetPropValue(obj, prop_name);
+        }
+
+        /// <summary>
+        /// With bRaise_error false, a value that cannot be set leaves the property as it was.
+        /// </summary>
+        public static void Class_SetPropValue(this object obj, System.Reflection.PropertyInfo pi, object prop_value, bool bRaise_error)
+        {
+            try
+            {
+                CFuncs.Class_SetPropValue(obj, pi, prop_value);
+            }
+            catch
+            {
+                if (bRaise_error) throw;
+            }
+        }
+
+        public static bool Class_HasProperty(this object obj, string prop_name)
+        {
+            return obj.GetType().GetProperty(prop_name, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.IgnoreCase) != null;
         }
 
         /// <summary>

@@ -33,6 +33,15 @@ namespace Alnovo.Messaging
             Failed = 2
         }
 
+        /// <summary>
+        /// sent_status_id values as int, the same as MailSendStatus.
+        /// </summary>
+        public static class CONST_SENT_STATUS
+        {
+            public const int sent = (int)MailSendStatus.Sent;
+            public const int fail = (int)MailSendStatus.Failed;
+        }
+
         private MailMessage _msg = null;
 
         /// <summary>

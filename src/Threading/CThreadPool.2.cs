@@ -603,7 +603,7 @@ namespace Alnovo.Threading
         /// 
         /// All resources are freed in this function.
         /// </summary>
-        void IDisposable.Dispose()
+        public void Dispose()
         {
             // This only drops references. It does not signal the dispatcher or stop the workers.
             if ( this._process_queue != null )

@@ -418,6 +418,10 @@ namespace Alnovo.DB.DataLib
             System.Diagnostics.Debug.WriteLine(String.Format("changing table name for meta info: '{0}' -> table name: '{1}'", this.GetType().ToString(), tb_name));
         }
 
+        public bool HasBlobFields() {
+            return CAdapterFuncs.HasBlobFields(this);
+        }
+
         /// <summary>
         /// Create generic list
         /// </summary>

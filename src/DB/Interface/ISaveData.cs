@@ -34,6 +34,12 @@ namespace Alnovo.DB.Interface {
         IList RefreshData(CAdapter ad);
     }
 
+    /// <summary>
+    /// The query values that an IComposeWhereClause turns into a where clause.
+    /// </summary>
+    public interface IQueryParam {
+    }
+
     public interface IComposeWhereClause {
 
         string ComposeWhereClause(IQueryParam param_obj);
