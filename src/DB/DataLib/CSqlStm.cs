@@ -1026,9 +1026,9 @@ namespace Alnovo.DB.DataLib
 					CFuncs.EmptyStringBuilder(this._sbSql); 
 					this._sbSql.Append(sbSqlOrg.ToString());
 				}
-				this.DoGenSelectSql_ORDER_BY(obj, obj_sql.OrderBy, ref this._sbSql, obj_sql);
 				this.DoGenSelectSql_GROUP_BY(obj, obj_sql.GroupBy, ref this._sbSql);
 				this.DoGenSelectSql_HAVING(obj, obj_sql.Having, ref this._sbSql);
+				this.DoGenSelectSql_ORDER_BY(obj, obj_sql.OrderBy, ref this._sbSql, obj_sql);
 
 				obj_sql.Sql = this._sbSql.ToString();
 			}
