@@ -720,7 +720,7 @@ namespace Alnovo.Common
 				sConn_str_name = GetConnStr(2);
 				if (CFuncs.IsEmpty(sConn_str_name))
 				{
-					sConn_str_name = ConfigurationManager.ConnectionStrings[ "ConnectionString" ].Name;
+					sConn_str_name = ConfigurationManager.ConnectionStrings[ "ConnectionString" ].ConnectionString;
 				}
 			}
 			return sConn_str_name;
