@@ -709,13 +709,15 @@ namespace Alnovo.Common
 
 		/// <summary>
 		/// Copies each readable property of src to the writable property of the same name in
-		/// dest, except the excluded ones (case ignored).
+		/// dest, except the excluded ones (case ignored) and those marked ThisIsNotTableField,
+		/// which stand for another property (such as _record_unique_id for the key).
 		/// </summary>
 		public static void Class_CopyClass(object src, object dest, string[] excluded_properties)
 		{
 			foreach (PropertyInfo pi in src.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
 			{
-				if (!pi.CanRead || pi.GetIndexParameters().Length > 0 || IsIn(pi.Name, excluded_properties)) continue;
+				if (!pi.CanRead || pi.GetIndexParameters().Length > 0 || IsIn(pi.Name, excluded_properties)
+					|| pi.IsDefined(typeof(Alnovo.DB.ThisIsNotTableField), true)) continue;
 				PropertyInfo pi2 = dest.GetType().GetProperty(pi.Name, BindingFlags.Public | BindingFlags.Instance);
 				if (pi2 != null && pi2.CanWrite)
 				{

@@ -111,7 +111,7 @@ namespace Alnovo.DB
                 // names and targetDic[pi.Name] is always found.
                 CPropertyInfoDictionary srcDic = new CPropertyInfoDictionary(tmp.GetType().GetProperties());
                 CPropertyInfoDictionary targetDic = new CPropertyInfoDictionary(instance.GetType().GetProperties());
-                System.Collections.IEnumerator enumerator = srcDic.GetEnumerator();
+                System.Collections.IEnumerator enumerator = srcDic.Values.GetEnumerator();
                 PropertyInfo pi;
                 decimal value1, value2;
                 for (int row = 0; row < tb.Rows.Count; row++)

@@ -2,9 +2,9 @@
 // name "Alnovo.Stubs.SqlServer") that keeps the data in a SQLite file through Mono's own
 // Mono.Data.Sqlite and rewrites the T-SQL forms that Alnovo's own SQL sends into SQLite's:
 // SELECT TOP n, getdate(), (MAX) column sizes, ALTER TABLE ... ADD CONSTRAINT ... PRIMARY KEY,
-// and positional "?" markers bound in parameter order. Connection string: "Data Source=<file>".
+// and positional "?" markers bound in parameter order. Text columns of CREATE TABLE compare
+// ignoring case, as under SQL Server's default collation. Connection string: "Data Source=<file>".
 using System;
-using System.ComponentModel;
 using System.Data;
 using System.Data.Common;
 using System.Text;
@@ -179,6 +179,8 @@ namespace Alnovo.Stubs.SqlServer
     {
         private static readonly Regex _top = new Regex(@"^(\s*select\s+)top\s*\(?\s*(\d+)\s*\)?\s+", RegexOptions.IgnoreCase);
         private static readonly Regex _max = new Regex(@"\(\s*max\s*\)", RegexOptions.IgnoreCase);
+        private static readonly Regex _create_table = new Regex(@"^\s*create\s+table\b", RegexOptions.IgnoreCase);
+        private static readonly Regex _text_type = new Regex(@"\b(n?varchar|n?char|n?text)\b(\s*\(\s*(\d+|max)\s*\))?", RegexOptions.IgnoreCase);
         private static readonly Regex _getdate = new Regex(@"\bgetdate\s*\(\s*\)", RegexOptions.IgnoreCase);
         private static readonly Regex _add_pk = new Regex(@"^\s*alter\s+table\s+(\S+)\s+add\s+constraint\s+(\S+)\s+primary\s+key\s*(?:clustered\s*)?(\([^)]*\))\s*;?\s*$", RegexOptions.IgnoreCase);
 
@@ -196,6 +198,10 @@ namespace Alnovo.Stubs.SqlServer
             if (m.Success)
             {
                 sql = m.Groups[1].Value + sql.Substring(m.Length).TrimEnd().TrimEnd(';') + " LIMIT " + m.Groups[2].Value;
+            }
+            if (_create_table.IsMatch(sql))
+            {
+                sql = _text_type.Replace(sql, "$0 COLLATE NOCASE");
             }
             sql = _max.Replace(sql, string.Empty);
             sql = _getdate.Replace(sql, "datetime('now','localtime')");
