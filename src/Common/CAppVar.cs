@@ -64,13 +64,13 @@ namespace Alnovo.Common
         }
 
         /// <summary>
-        /// The counter is never incremented, so the loop retries until the lock is taken.
+        /// Tries max_times to take the lock; when all fail, the callback is not run.
         /// </summary>
         public static void AccessAppVar(Action callback)
         {
             int timeout_in_ms = 10;
             const int max_times = 5;
-            for (int i = 0; i < max_times; )
+            for (int i = 0; i < max_times; i++)
             {
                 if (Monitor.TryEnter(_app_dict_lock_obj, timeout_in_ms))
                 {
@@ -104,8 +104,7 @@ namespace Alnovo.Common
             int timeout_in_ms = 10;
             const int max_times = 5;
 
-            // As in AccessAppVar, i never changes, so this keeps waiting until the lock is free.
-            for (int i = 0; i < max_times; )
+            for (int i = 0; i < max_times; i++)
             {
                 if (Monitor.TryEnter(lock_obj, timeout_in_ms))
                 {

@@ -212,9 +212,7 @@ namespace Alnovo.Common
         {
             String cache_name = GenCacheName(table_name, cache_object_type, args);
 
-            // cache_name already holds the full key, but GetCache builds a key again by adding the
-            // postfix and the separator.
-            object c = GetCache(cache_name, cache_object_type);
+            object c = GetCache(table_name, cache_object_type, args);
             if (c == null)
             {
                 // Adding happens only when no value was found; an existing entry is never replaced

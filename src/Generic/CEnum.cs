@@ -17,7 +17,7 @@ namespace Alnovo.Generic
             {
                 int i = this.ToValue( t );
                 int i2 = this.ToValue( t2 );
-                T e = ( T )Enum.ToObject( t.GetType(), i + i2 );
+                T e = ( T )Enum.ToObject( t.GetType(), i | i2 );
                 return e;
             }
             return t;

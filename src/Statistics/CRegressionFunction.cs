@@ -412,9 +412,8 @@ namespace Alnovo.Statistics
 
         public override string ToString()
         {
-            // Only a positive intercept takes the detailed form. Otherwise the intercept is left
-            // out of the text.
-            if (GetIntercept() > 0)
+            // A zero intercept is left out of the text.
+            if (GetIntercept() != 0)
             { 
                 if (GetSlope() > 0)
                 { 
