@@ -374,10 +374,9 @@ namespace Alnovo.Common
         }
 
         /// <summary>
-        /// Walks the selected days and returns the first whose flag is at least the flag for dow,
-        /// wrapping to the first selected day when none is. The walk is in Sunday-first order while
-        /// the comparison uses flag values, so Sunday (0x40) is met first yet compares largest;
-        /// with Sunday and Tuesday selected and dow Monday, this gives Sunday.
+        /// Walks the selected days in flag order (Monday first) and returns the first whose flag is
+        /// at least the flag for dow, wrapping to the first selected day when none is; with Sunday
+        /// and Tuesday selected and dow Monday, this gives Tuesday.
         /// </summary>
         public System.DayOfWeek GetDayAfter(System.DayOfWeek dow)
         {
@@ -387,6 +386,7 @@ namespace Alnovo.Common
             int dow_arr = TranslateDotNetDow(dow);
 
             int[] selected_dow = GetSelectedDowValueArray();
+            Array.Sort(selected_dow);
             for (int i = 0; i < selected_dow.Length; i++)
             {
                 if (selected_dow[i] >= dow_arr)

@@ -387,6 +387,7 @@ ORDER BY
                   if (!error_flag)
                   {
                     CMessagingFuncs.AppendEmail(mail.GetMsg().To, tb.Rows[0]["send_to_email"].ToStr());
+                    CMessagingFuncs.AppendEmail(mail.GetMsg().CC, tb.Rows[0]["cc_to_email"].ToStr());
                     mail.GetMsg().Subject = tb.Rows[0]["subject"].ToStr();
                     mail.GetMsg().Body = tb.Rows[0]["body_text"].ToStr();
                     mail.GetMsg().IsBodyHtml = true;

@@ -352,6 +352,7 @@ namespace Alnovo.Schedule
             int iSystem_day;
             bool bDay_found;
             int iCnt;
+            bool bNext_month = false;
 
             if (CFuncs.IsEmpty(obj_schedule.RepeatOn) == false)
             {
@@ -364,8 +365,8 @@ namespace Alnovo.Schedule
                 Array.Sort(arrDays, (x, y) => CFuncs.ToInt(x).CompareTo(CFuncs.ToInt(y)));
 
                 // This picks the first listed day on or after today. For example, with repeat_on
-                // "5,20", today the 12th gives 20 and today the 25th gives 5. When no listed day
-                // is that late, the smallest one is used.
+                // "5,20", today the 12th gives the 20th and today the 25th gives the 5th of next
+                // month. When no listed day is that late, the smallest one of next month is used.
                 for (iCnt = 0; iCnt < arrDays.Length; iCnt++)
                 {
                     if (CFuncs.ToInt(arrDays[iCnt]) >= iSystem_day)
@@ -376,9 +377,10 @@ namespace Alnovo.Schedule
                     }
                 }  // For iCnt
 
-                if (bDay_found == false) // no match, take the 1st value from arrDays
+                if (bDay_found == false) // no match, take the 1st value from arrDays in the next month
                 {
                     iAbsDay = CFuncs.ToInt(arrDays[0]);
+                    bNext_month = true;
                 }
             }
 
@@ -388,6 +390,7 @@ namespace Alnovo.Schedule
                 // no change if iAbsDay == obj_schedule.NextProcessTime.Day
 
                 DateTime OccurenceDate = Now(obj_schedule);
+                if (bNext_month) OccurenceDate = OccurenceDate.AddMonths(1);
 
                 try
                 {
