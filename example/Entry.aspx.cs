@@ -1,0 +1,22 @@
+using System;
+using Alnovo.Controls;
+using Alnovo.Web.Data;
+
+/// <summary>
+/// The data-entry page of CItem: loaded by ?id=, saved, deleted and cancelled through its
+/// CDataEntryController.
+/// </summary>
+public partial class EntryPage : CDataEntryPage
+{
+    private CListBoxItemMover _mover;
+
+    public override void OnInitSettings(CDataEntryController data_entry)
+    {
+        data_entry.RefreshDataMethod = CDataEntryController.RefreshDataEnum.GetRowGuidFromQueryString;
+        data_entry.BusinessObjectType = typeof(CItem);
+        data_entry.DeleteSettings.Button = delete;
+        data_entry.DeleteSettings.RedirectUrl = "List.aspx";
+        data_entry.Security.MainPageUrl = "List.aspx";
+        _mover = new CListBoxItemMover(lst_from, lst_to, btn_all, btn_one, btn_back, btn_none);
+    }
+}
