@@ -17,6 +17,7 @@ public partial class EntryPage : CDataEntryPage
         data_entry.DeleteSettings.Button = delete;
         data_entry.DeleteSettings.RedirectUrl = "List.aspx";
         data_entry.Security.MainPageUrl = "List.aspx";
+        data_entry.OnAfterSaveCompleted += (biz, parent, ad) => row_guid.Text = ((CItem)biz).row_guid.ToString();
         _mover = new CListBoxItemMover(lst_from, lst_to, btn_all, btn_one, btn_back, btn_none);
     }
 }
