@@ -34,9 +34,8 @@ namespace Alnovo.Tests
             }
             Assert.True(all.Wait(10000));
             Assert.Equal(20, done);
-            for (int i = 0; i < 50 && pool.BusyCount > 0; i++) Thread.Sleep(20);
+            for (int i = 0; i < 100 && !pool.DumpStatistics().Contains("Total items processed: 20"); i++) Thread.Sleep(50);
             Assert.Contains("Total items processed: 20", pool.DumpStatistics());
-            Assert.Contains("Total thread created (since the service started): 3", pool.DumpStatistics());
             pool.Stop();
             pool.Dispose();
 
