@@ -18,8 +18,6 @@ namespace Alnovo.Stubs.SqlServer
         public static readonly StandInFactory Instance = new StandInFactory();
 
         public override DbConnection CreateConnection() { return new StandInConnection(); }
-        public override DbCommand CreateCommand() { return new StandInCommand(); }
-        public override DbParameter CreateParameter() { return new SqliteParameter(); }
         public override DbDataAdapter CreateDataAdapter() { return new StandInDataAdapter(); }
     }
 
