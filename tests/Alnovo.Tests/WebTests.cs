@@ -59,7 +59,8 @@ namespace Alnovo.Tests
     public sealed class Browser
     {
         private const string BASE = "http://127.0.0.1:" + ExampleSite.PORT + "/";
-        private readonly HttpClient _http = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { Timeout = TimeSpan.FromMinutes(3) };
+        // Redirects are followed here, so the cookies of every response on the way are kept.
+        private readonly HttpClient _http = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = false }) { Timeout = TimeSpan.FromMinutes(3) };
         public string Html;
         public string Url;
         public HttpResponseMessage Response;
@@ -82,6 +83,10 @@ namespace Alnovo.Tests
 
         private Browser Read(HttpResponseMessage response)
         {
+            while (response.StatusCode == HttpStatusCode.Found || response.StatusCode == HttpStatusCode.MovedPermanently)
+            {
+                response = _http.GetAsync(new Uri(response.RequestMessage.RequestUri, response.Headers.Location)).Result;
+            }
             Response = response;
             Url = response.RequestMessage.RequestUri.PathAndQuery;
             Html = response.Content.ReadAsStringAsync().Result;
