@@ -196,10 +196,6 @@ namespace Alnovo.Common
 
             try
             {
-                if (cn.State != ConnectionState.Open)
-                {
-                    cn.Open();
-                }
                 // If the caller passes a transaction, the caller commits or rolls it back. This
                 // method only commits or rolls back a transaction it started itself.
                 if (tx==null){

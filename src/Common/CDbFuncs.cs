@@ -1528,7 +1528,7 @@ namespace Alnovo.Common
                         {
                             tx2 = null;
                         }
-                        if (iTry >= max_retry)
+                        if (iTry > max_retry)
                         {
                             return DbProcessResult.FailedDueToDeadlock;
                         }
@@ -1555,7 +1555,7 @@ namespace Alnovo.Common
                         {
                             tx2 = null;
                         }
-                        if (iTry >= max_retry)
+                        if (iTry > max_retry)
                         {
                             return DbProcessResult.FailedDueToDeadlock;
                         }

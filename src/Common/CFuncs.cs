@@ -56,14 +56,17 @@ namespace Alnovo.Common
 			return obj.ToString();
 		}
 
+		/// <summary>
+		/// A number past the range is cut to int.MinValue or int.MaxValue.
+		/// </summary>
 		public static int ToInt(object obj)
 		{
-			return (int)Math.Truncate(ToDbl(obj));
+			return (int)Math.Max(int.MinValue, Math.Min(int.MaxValue, Math.Truncate(ToDbl(obj))));
 		}
 
 		public static long ToLong(object obj)
 		{
-			return (long)Math.Truncate(ToDbl(obj));
+			return (long)Math.Max(long.MinValue, Math.Min(long.MaxValue, Math.Truncate(ToDbl(obj))));
 		}
 
 		/// <summary>
@@ -141,8 +144,8 @@ namespace Alnovo.Common
 		}
 
 		/// <summary>
-		/// Null, DBNull and text that is no date give DateTime.MinValue, which IsEmpty treats as
-		/// empty. Text in the system format (yyyyMMdd) is read as well.
+		/// Null, DBNull and empty text give DateTime.MinValue, which IsEmpty treats as empty. Text in
+		/// the system format (yyyyMMdd) is read as well; other text that is no date throws FormatException.
 		/// </summary>
 		public static DateTime ToDate(object obj)
 		{
@@ -152,7 +155,9 @@ namespace Alnovo.Common
 			if (IsEmpty(s)) return DateTime.MinValue;
 			if (DateTime.TryParse(s, CultureInfo.CurrentCulture, DateTimeStyles.None, out dt)) return dt;
 			if (DateTime.TryParse(s, CultureInfo.InvariantCulture, DateTimeStyles.None, out dt)) return dt;
-			return FromSysDate2(s);
+			dt = FromSysDate2(s);
+			if (dt == DateTime.MinValue) throw new FormatException("Not a date: " + s);
+			return dt;
 		}
 
 		public static DateTime ToTime(string s) { return CTime.ToTime(s); }

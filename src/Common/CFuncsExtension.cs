@@ -386,7 +386,7 @@ namespace Alnovo.Common
         {
             while (IsEqual(str.Left(str_to_remove.Length), str_to_remove))
             {
-                str = str.Mid(1);
+                str = str.Mid(str_to_remove.Length);
             }
 
             return str;

@@ -10,10 +10,14 @@ namespace Alnovo.Web
     public class JsFunctionBuilder
     {
         private string _body = string.Empty;
+        private List<string> _parameters = new List<string>();
 
         public string FunctionName { get; set; }
 
-        public List<string> Parameters { get; } = new List<string>();
+        public List<string> Parameters
+        {
+            get { return _parameters; }
+        }
 
         /// <summary>
         /// The body with its braces.

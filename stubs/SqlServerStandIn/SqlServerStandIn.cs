@@ -2,7 +2,7 @@
 // name "Alnovo.Stubs.SqlServer") that keeps the data in a SQLite file through Mono's own
 // Mono.Data.Sqlite and rewrites the T-SQL forms that Alnovo's own SQL sends into SQLite's:
 // SELECT TOP n, getdate(), (MAX) column sizes, ALTER TABLE ... ADD CONSTRAINT ... PRIMARY KEY,
-// and positional "?" markers bound in parameter order. Text columns of CREATE TABLE compare
+// braced GUID literals ('{...}'), and positional "?" markers bound in parameter order. Text columns of CREATE TABLE compare
 // ignoring case, as under SQL Server's default collation. Connection string: "Data Source=<file>".
 using System;
 using System.Data;
@@ -29,9 +29,6 @@ namespace Alnovo.Stubs.SqlServer
     {
         private string _connection_string = string.Empty;
         internal readonly SqliteConnection Inner = new SqliteConnection();
-
-        public StandInConnection() { }
-        public StandInConnection(string connection_string) { ConnectionString = connection_string; }
 
         /// <summary>
         /// Keys other than Data Source (a Provider, a leading ";") are left out of SQLite's string.
@@ -131,7 +128,7 @@ namespace Alnovo.Stubs.SqlServer
         protected override DbParameterCollection DbParameterCollection { get { return _inner.Parameters; } }
 
         public override void Cancel() { _inner.Cancel(); }
-        public override void Prepare() { }
+        public override void Prepare() { PrepareInner(); _inner.Prepare(); }
         protected override DbParameter CreateDbParameter() { return _inner.CreateParameter(); }
 
         public override int ExecuteNonQuery() { PrepareInner(); return Run(() => _inner.ExecuteNonQuery()); }
@@ -179,6 +176,7 @@ namespace Alnovo.Stubs.SqlServer
         private static readonly Regex _max = new Regex(@"\(\s*max\s*\)", RegexOptions.IgnoreCase);
         private static readonly Regex _create_table = new Regex(@"^\s*create\s+table\b", RegexOptions.IgnoreCase);
         private static readonly Regex _text_type = new Regex(@"\b(n?varchar|n?char|n?text)\b(\s*\(\s*(\d+|max)\s*\))?", RegexOptions.IgnoreCase);
+        private static readonly Regex _braced_guid = new Regex(@"'\{([0-9a-f]{8}(?:-[0-9a-f]{4}){3}-[0-9a-f]{12})\}'", RegexOptions.IgnoreCase);
         private static readonly Regex _getdate = new Regex(@"\bgetdate\s*\(\s*\)", RegexOptions.IgnoreCase);
         private static readonly Regex _add_pk = new Regex(@"^\s*alter\s+table\s+(\S+)\s+add\s+constraint\s+(\S+)\s+primary\s+key\s*(?:clustered\s*)?(\([^)]*\))\s*;?\s*$", RegexOptions.IgnoreCase);
 
@@ -203,6 +201,7 @@ namespace Alnovo.Stubs.SqlServer
             }
             sql = _max.Replace(sql, string.Empty);
             sql = _getdate.Replace(sql, "datetime('now','localtime')");
+            sql = _braced_guid.Replace(sql, "'$1'");
             return BindPositional(sql, parameters);
         }
 

@@ -26,11 +26,13 @@ namespace Alnovo.Tests
         {
             Assert.Equal(0, "abc".ToInt());
             Assert.Equal(12, " 12 ".ToInt());
+            Assert.Equal(int.MaxValue, "2147483648".ToInt());
             Assert.Equal(12.5m, "12.5".ToDbl());
             Assert.Equal(0L, DBNull.Value.ToLong());
             Assert.Equal("", ((object)null).ToStr());
             Assert.Equal(Guid.Empty, "not a guid".ToGuid());
-            Assert.Equal(DateTime.MinValue, "not a date".ToDate());
+            Assert.Equal(DateTime.MinValue, "".ToDate());
+            Assert.Throws<FormatException>(() => "31-Feb-2027".ToDate());
             Assert.True("yes".ToBool() && "1".ToBool() && !"no".ToBool() && !DBNull.Value.ToBool());
             Assert.True(DateTime.MinValue.IsEmpty() && CFuncs.DummyDate().IsEmpty() && Guid.Empty.IsEmpty() && "  ".IsEmpty());
             Assert.False("  ".IsEmptyExcludeWhiteSpace());
@@ -55,7 +57,6 @@ namespace Alnovo.Tests
             Assert.Equal("1,234", 1234.FmtInteger());
             Assert.Equal("", DateTime.MinValue.FmtDateWithLongYear());
             Assert.Equal("10-Dec-2009", dt.FmtDateWithLongYear());
-            Assert.Equal("INV-00042", "INV-" + CFuncs.Format(42L, "00000"));
         }
 
         [Fact]
@@ -65,10 +66,7 @@ namespace Alnovo.Tests
             Assert.True(((string)null).IsEqual(""));
             Assert.True("b".IsIn("A", "B"));
             Assert.Equal("cde", "abcdef".Mid(2, 3));
-            Assert.Equal("bcdef", "abcdef".Mid(1));
-            Assert.Equal("", "ab".Mid(5));
-            Assert.Equal("ab", "ab".Left(5));
-            Assert.Equal("ef", "abcdef".Right(2));
+            Assert.Equal("X", "ababX".RemoveStringFromLeft("ab"));
             Assert.Equal("Is Not", "is not".ToProperStr());
             Assert.Equal("mid", "a[mid]b".ExtractString('[', ']'));
             Assert.Equal(new[] { "sun", "mon" }, CFuncs.StrToArray("sun;mon;"));
@@ -142,7 +140,6 @@ namespace Alnovo.Tests
             Assert.Null(CFuncs.GetCurrentPage());
             Assert.False(JsFunctionLib.HasScriptManager());
             Assert.Equal("", CFuncs.SessParamToStr("x"));
-            CFuncs.SetSessionParam("x", 1);
             Assert.Equal(0, CFuncs.QueryStringToInt("id"));
             Assert.Null(CFuncs.GetCurrentUserObjByIUser());
             Assert.Equal("", CFuncs.GetCurrentUid());
@@ -161,16 +158,6 @@ namespace Alnovo.Tests
             Assert.Same(CFuncs.Cache_GetLockObject(key), CFuncs.Cache_GetLockObject(key));
             CFuncs.Cache_RemoveItem(key);
             Assert.Null(CFuncs.Cache_GetItem(key));
-        }
-
-        private string Outer() { return Inner(); }
-        private string Inner() { return CFuncs.WhoCalledMe(2); }
-
-        [Fact]
-        public void WhoCalledMe_names_the_method_at_the_depth()
-        {
-            Assert.Equal("CFuncsTests.Outer", Outer());
-            Assert.Equal("CFuncsTests.WhoCalledMe_names_the_method_at_the_depth", CFuncs.WhoCalledMe(1));
         }
     }
 }

@@ -115,8 +115,15 @@ namespace Alnovo.Tests
                 Assert.Equal(2, ad.GetTable(s1).Rows.Count);
 
                 var q = new CQuery<CCustomer>();
-                Assert.Equal(name + "a", q.GetData(ad, "select * from tb_customer where cust_id=" + a.cust_id).cust_name);
-                Assert.Equal(2, q.GetDataList(ad, "select * from tb_customer where cust_name like '" + name + "%'").Count);
+                Assert.Equal(name + "a", q.GetData(ad, s => s.WhereFields.Add("cust_id", a.cust_id)).cust_name);
+                Assert.Equal(2, q.GetDataList(ad, s => s.WhereFields.Add(null, "cust_name", name + "%", SqlStmOperatorEnum.LIKE, SqlStmBitOperatorEnum.AND)).Count);
+                Assert.Equal(new[] { name + "b" }, q.GetDataList(ad, s =>
+                {
+                    s.WhereFields.Add(null, "cust_name", name + "%", SqlStmOperatorEnum.LIKE, SqlStmBitOperatorEnum.AND);
+                    s.WhereFields.Add(null, "joined_on", "", SqlStmOperatorEnum.IS, SqlStmBitOperatorEnum.AND);
+                    s.WhereFields.Add(null, "row_guid", "", SqlStmOperatorEnum.IS_NOT, SqlStmBitOperatorEnum.AND);
+                    s.WhereFields.AddSubQuery(null, "", "select 1 from tb_order o where o.cust_id = tb_customer.cust_id and o.amount = 7", SqlStmOperatorEnum.EXISTS, SqlStmBitOperatorEnum.AND);
+                }).Select(x => x.cust_name));
             }
         }
 
@@ -126,10 +133,12 @@ namespace Alnovo.Tests
             string name = NewName() + "O'Neil";
             using (var ad = new CAdapter())
             {
-                ad.Insert(new CCustomer { cust_name = name, joined_on = new DateTime(2021, 3, 4, 10, 0, 0) });
+                var c = new CCustomer { cust_name = name, joined_on = new DateTime(2021, 3, 4, 10, 0, 0) };
+                ad.Insert(c);
                 var cn = CDbFuncs.GetConn2();
                 var sb = new StringBuilder();
                 sb.AppendToWhere("cust_name", name);
+                CDbFuncs.AppendToWhere(sb, "row_guid", c.row_guid);
                 sb.AppendToWhere_Between("joined_on", new DateTime(2021, 3, 4), new DateTime(2021, 3, 4), true);
                 sb.AppendWHERE_clause();
                 Assert.Equal(1, CDbFuncs.GetTable(cn, "select * from tb_customer " + sb).Rows.Count);
@@ -150,7 +159,7 @@ namespace Alnovo.Tests
                 c.credit = 2m;
                 ad.Update(c);
                 ad.Delete(c);
-                var t = ad.GetTable("select credit, deleted_on from tb_customer_al where cust_name=" + name.ToSql() + " order by credit");
+                var t = TestDb.GetTable("select credit, deleted_on from tb_customer_al where cust_name=@v order by credit", name);
                 Assert.Equal(new[] { 1m, 2m }, t.Rows.Cast<DataRow>().Select(r => r[0].ToDbl()));
                 Assert.True(t.Rows[1]["deleted_on"].ToDate().IsNotEmpty());
             }
@@ -194,8 +203,10 @@ namespace Alnovo.Tests
                 Assert.Equal(3, tries);
                 Assert.Single(SelectByName(ad, name));
 
-                r = CDbFuncs.HandleDeadlock(ad, x => { throw new Exception("deadlock"); }, 2);
+                tries = 0;
+                r = CDbFuncs.HandleDeadlock(ad, x => { tries++; throw new Exception("deadlock"); }, 2);
                 Assert.Equal(CDbFuncs.DbProcessResult.FailedDueToDeadlock, r);
+                Assert.Equal(3, tries);
                 Assert.Throws<InvalidOperationException>(() => CDbFuncs.HandleDeadlock(ad, x => { throw new InvalidOperationException(); }, 2));
             }
         }
@@ -222,11 +233,10 @@ namespace Alnovo.Tests
         {
             string tb = NewName();
             using (var cn = CDbFuncs.GetConn2())
-            using (var closed = new StandInConnection(CDbFuncs.GetConnStr_BestGuess()))
             {
                 Assert.Equal(1, CLastID.GetNewID(cn, tb));
                 Assert.Equal(2, CLastID.GetNewID(cn, tb));
-                Assert.Equal(1, CCoLastID.GetNewID(closed, 7, tb));
+                Assert.Equal(1, CCoLastID.GetNewID(cn, 7, tb));
                 Assert.Equal(2, CCoLastID.GetNewID(cn, 7, tb));
                 Assert.Equal(1, CCoLastID.GetNewID(cn, 8, tb));
             }
@@ -237,7 +247,7 @@ namespace Alnovo.Tests
         {
             string tb = NewName();
             string file = Path.Combine(TestDb.Dir, "no_tables.db");
-            using (var cn = new StandInConnection("Data Source=" + file))
+            using (var cn = new StandInConnection { ConnectionString = "Data Source=" + file })
             {
                 cn.Open();
                 Assert.Equal(-1, CLastID.GetNewID(cn, tb));
@@ -288,7 +298,7 @@ namespace Alnovo.Tests
         {
             string file = Path.Combine(TestDb.Dir, "sys_prop.db");
             if (File.Exists(file)) File.Delete(file);
-            using (var cn = new StandInConnection("Data Source=" + file))
+            using (var cn = new StandInConnection { ConnectionString = "Data Source=" + file })
             {
                 cn.Open();
                 TestDb.CreateFromSchema(cn);

@@ -67,7 +67,7 @@ namespace Alnovo.Tests
 
         private static DataRow MailRow(string subject)
         {
-            return CDbFuncs.GetTable(CDbFuncs.GetConn2(), "select * from tb_mail where subject=" + subject.ToSql()).Rows[0];
+            return TestDb.GetTable("select * from tb_mail where subject=@v", subject).Rows[0];
         }
 
         [Fact]

@@ -82,7 +82,7 @@ namespace Alnovo.Tests
             // Before run_at, the run waits for run_at.
             Assert.Equal(new DateTime(2026, 12, 9, 11, 0, 0), Next(CSchedule.CreateDailySchedule(IntervalTypeEnum.MINUTE, 5, CTime.ToTime("11:00"), DateTime.MinValue), _now));
             Assert.Equal(new DateTime(2026, 12, 11), Next(CSchedule.CreateWeeklySchedule(IntervalTypeEnum.UNKNOWN, 0, "sun;fri", DateTime.MinValue, DateTime.MinValue), _now));
-            Assert.Equal(new DateTime(2026, 12, 13), Next(CSchedule.CreateWeeklySchedule(IntervalTypeEnum.UNKNOWN, 0, "sun;tue", DateTime.MinValue, DateTime.MinValue), _now));
+            Assert.Equal(new DateTime(2026, 12, 14), Next(CSchedule.CreateWeeklySchedule(IntervalTypeEnum.UNKNOWN, 0, "mon;tue", DateTime.MinValue, DateTime.MinValue), _now));
             Assert.Equal(new DateTime(2026, 12, 20), Next(CSchedule.CreateMonthlySchedule(IntervalTypeEnum.UNKNOWN, 0, "5;20", DateTime.MinValue, DateTime.MinValue), _now));
             Assert.Equal(new DateTime(2027, 1, 2), Next(CSchedule.CreateMonthlySchedule(IntervalTypeEnum.UNKNOWN, 0, "2;5", DateTime.MinValue, DateTime.MinValue), _now));
         }
@@ -125,7 +125,7 @@ namespace Alnovo.Tests
             {
                 CLogEx.RunInAsyncMode = async_mode;
             }
-            var rows = CDbFuncs.GetTable(CDbFuncs.GetConn2(), "select log_type_id, remarks from tb_log where msg like '%" + tag + "' order by log_id").Rows.Cast<DataRow>().ToList();
+            var rows = TestDb.GetTable("select log_type_id, remarks from tb_log where msg like @v order by log_id", "%" + tag).Rows.Cast<DataRow>().ToList();
             Assert.Equal(new[] { CLogType.Error, CLogType.Warning, CLogType.AuditLog }, rows.Select(r => r[0].ToInt()));
             Assert.StartsWith("ProcessTests.L1_log_rows_and_the_text_file_fallback=>", rows[0][1].ToStr());
 

@@ -30,6 +30,20 @@ namespace Alnovo.Tests
             }
         }
 
+        /// <summary>
+        /// Runs sql with its one string parameter @v.
+        /// </summary>
+        public static DataTable GetTable(string sql, string value)
+        {
+            using (var cn = CDbFuncs.GetConn2())
+            using (var cmd = cn.CreateCommand())
+            {
+                cmd.CommandText = sql;
+                CDbFuncs.AddParam_String(cmd, "v", 200).Value = value;
+                return CDbFuncs.GetTable(cmd);
+            }
+        }
+
         public static void Ensure()
         {
             lock (_lock)

@@ -155,6 +155,8 @@ namespace Alnovo.DB.DataLib
                         string.Format("{0} {1} {2} {3}", strBit, strFieldName, op, strValue);
 					break;
 				case SqlStmOperatorEnum.EXISTS:
+					strRetVal =
+                        string.Format("{0} {1} {2}", strBit, op, strValue);
 					break;
 				case SqlStmOperatorEnum.IN:
 				case SqlStmOperatorEnum.NOT_IN:
@@ -166,8 +168,9 @@ namespace Alnovo.DB.DataLib
                         string.Format("{0} {1} {2} {3} AND {4}", strBit, strFieldName, op, where_item.Start_Value, where_item.End_Value);
 					break;
 				case SqlStmOperatorEnum.IS:
-					break;
 				case SqlStmOperatorEnum.IS_NOT:
+					strRetVal =
+                        string.Format("{0} {1} {2} NULL", strBit, strFieldName, op);
 					break;
 			}
 
