@@ -3,6 +3,7 @@
 <head runat="server"><title>Items</title></head>
 <body>
 <form runat="server">
+    <asp:ScriptManager ID="sm" runat="server" />
     <aln:CTitleLabel ID="title" runat="server" Text="Items" />
     <span id="visitor"><%= Alnovo.Web.CVisitorInfo.GetData().VisitorIP %></span>
     <a id="new_item" href="<%= NewItemUrl %>">New item</a>
@@ -10,7 +11,7 @@
         Filter: <asp:TextBox ID="txt_filter" runat="server" />
         Category: <asp:DropDownList ID="cbo_category" runat="server" />
         Pages: <aln:CPageRangeDropDownList ID="cbo_range" runat="server" PageSize="2" />
-        <asp:Button ID="btn_search" runat="server" Text="Search" />
+        <asp:Button ID="btn_search" runat="server" Text="Search" OnClick="btn_search_Click" />
         <asp:Label ID="lbl_count" runat="server" />
     </div>
     <asp:PlaceHolder ID="ph_grid" runat="server" />

@@ -11,6 +11,7 @@ using Alnovo.Web;
 public partial class ListPage : CPageBase
 {
     private readonly CPageParameters _param = new CPageParameters();
+    private CItemGrid _grid;
 
     protected string NewItemUrl
     {
@@ -33,10 +34,10 @@ public partial class ListPage : CPageBase
         }
         CVisitorInfo.SaveData();
 
-        CItemGrid grid = new CItemGrid();
-        grid.ID = "grid";
-        grid.UseDefaultStyles();
-        ph_grid.Controls.Add(grid);
+        _grid = new CItemGrid();
+        _grid.ID = "grid";
+        _grid.UseDefaultStyles();
+        ph_grid.Controls.Add(_grid);
 
         CListControlDataLoader loader = new CListControlDataLoader(new CItemSource { TableName = "tb_item" }, true, "category", "category",
             "select distinct category from tb_item where category is not null order by category");
@@ -73,6 +74,17 @@ public partial class ListPage : CPageBase
         autocomplete.LoadScript(false, txt_filter.ClientID, ResolveUrl("~/AutoComplete.aspx"));
         JsFunctionLib.ToDbl_script();
         CAjax.AppendPageEndScriptToSession("document.title = 'Items (' + ToDbl('" + count + "') + ')';");
+        // Each load of the page, full or partial, puts the cursor in the filter and, after a
+        // partial update, sets its autocomplete up again.
+        CAjax.AppendPageLoadScriptToSession("$get('" + txt_filter.ClientID + "').focus();");
+        CAjax.AddPageEndRequestHandler("setup_autocomplete_" + txt_filter.ClientID);
+        CAjax.AddToClientScript();
+    }
+
+    protected void btn_search_Click(object sender, EventArgs e)
+    {
+        _grid.Cleanup();
+        gv.DataBind();
     }
 
     protected void btn_msg_Click(object sender, EventArgs e)

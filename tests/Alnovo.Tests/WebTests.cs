@@ -169,6 +169,7 @@ namespace Alnovo.Tests
             b.Get("Entry.aspx?id=" + id);
             Assert.Equal(id, b.Span("row_guid"));
             Assert.Equal("Item", b.Span("title"));
+            Assert.Contains("src=\"/Image.axd?id=" + id + "\"", b.Html);
             Assert.Equal(new[] { name, "12.50", "05-Mar-2027", "14:30", "#ff0000", "first" },
                 new[] { "item_name", "price", "due_on", "due_time", "color", "item_note$note" }.Select(b.Input));
             Assert.Equal(new[] { "B", "2", "1" }, new[] { "category", "priority", "op" }.Select(n => b.Selected(n).Single()));
@@ -192,10 +193,14 @@ namespace Alnovo.Tests
         }
 
         [Fact]
-        public void W4_W5_grids_page_sort_and_remember_and_filters_are_restored()
+        public void W4_W5_grids_page_sort_and_remember_and_filters_select_and_are_restored()
         {
             string name = NewName();
             var b = new Browser();
+            b.Get("Entry.aspx");
+            Assert.Equal("/SignIn.aspx", b.Url);
+            b.Post("SignIn.aspx", new Dictionary<string, string> { { "login_id", name }, { "sign_in", "Sign in" } });
+            Assert.Equal("/Entry.aspx", b.Url);
             foreach (var item in new[] { new[] { "a", "3" }, new[] { "b", "1" }, new[] { "c", "2" } })
             {
                 SaveItem(b, new Dictionary<string, string> { { "item_name", name + item[0] }, { "price", item[1] }, { "category", "A" } });
@@ -203,24 +208,23 @@ namespace Alnovo.Tests
             Directory.CreateDirectory(Path.Combine(ExampleSite.Dir, "upload", "files"));
             File.WriteAllText(Path.Combine(ExampleSite.Dir, "upload", "files", name + ".txt"), "attached");
 
-            b.SignIn(name);
+            b.Get("List.aspx");
             Assert.Contains("<TD >" + name + "a</TD>", b.Html);
             Assert.Contains("onmouseover=\"change_css('r0', 'tb_row_over');\"", b.Html);
             Assert.Contains(name + ".txt", b.Html);
-            SaveItem(b, new Dictionary<string, string> { { "item_name", name + "d" } });
+            SaveItem(b, new Dictionary<string, string> { { "item_name", name + "d" }, { "category", "B" } });
             b.Get("List.aspx");
             Assert.DoesNotContain("<TD >" + name + "d</TD>", b.Html);
 
-            b.Post("List.aspx", new Dictionary<string, string> { { "txt_filter", name }, { "btn_search", "Search" } });
+            b.Post("List.aspx", new Dictionary<string, string> { { "txt_filter", name }, { "cbo_category", "A" }, { "btn_search", "Search" } });
+            Assert.Equal(new[] { name + "a", name + "b", name + "c" }, Regex.Matches(b.Html, "<TD >(w\\w+)</TD>").Cast<Match>().Select(m => m.Groups[1].Value));
             b.Post("List.aspx", new Dictionary<string, string> { { "__EVENTTARGET", "gv" }, { "__EVENTARGUMENT", "Sort$item_name" } });
             b.Post("List.aspx", new Dictionary<string, string> { { "__EVENTTARGET", "gv" }, { "__EVENTARGUMENT", "Sort$item_name" } });
             string[] first_page = b.GridView();
-            Assert.Equal(2, first_page.Length);
-            Assert.True(string.CompareOrdinal(first_page[0], first_page[1]) > 0);
             string pager = Regex.Match(b.Html, "name=\"(gv\\$ctl\\d+\\$cbo_pg)\"").Groups[1].Value;
             b.Post("List.aspx", new Dictionary<string, string> { { "__EVENTTARGET", pager }, { pager, "2" } });
             string[] second_page = b.GridView();
-            Assert.Empty(first_page.Intersect(second_page));
+            Assert.Equal(new[] { name + "c", name + "b", name + "a" }, first_page.Concat(second_page));
 
             b.Get("List.aspx");
             Assert.Equal(second_page, b.GridView());
@@ -272,6 +276,7 @@ namespace Alnovo.Tests
                 Assert.Contains("<script src=\"" + js, b.Html);
             }
             Assert.Contains("function ToDbl(v)", b.Html);
+            Assert.Contains("function pageLoad()", b.Html);
             Assert.Contains("$(s).autocomplete('/AutoComplete.aspx'", b.Html);
             Assert.Matches("document.title = 'Items \\(' \\+ ToDbl\\('\\d+'\\)", b.Html);
             b.Post("List.aspx", new Dictionary<string, string> { { "btn_msg", "Message" } });
