@@ -2,8 +2,9 @@
 // name "Alnovo.Stubs.SqlServer") that keeps the data in a SQLite file through Mono's own
 // Mono.Data.Sqlite and rewrites the T-SQL forms that Alnovo's own SQL sends into SQLite's:
 // SELECT TOP n, getdate(), (MAX) column sizes, ALTER TABLE ... ADD CONSTRAINT ... PRIMARY KEY,
-// braced GUID literals ('{...}'), and positional "?" markers bound in parameter order. Text columns of CREATE TABLE compare
-// ignoring case, as under SQL Server's default collation. Connection string: "Data Source=<file>".
+// braced GUID literals ('{...}'), and positional "?" markers bound in parameter order. Text
+// columns of CREATE TABLE compare ignoring case, as under SQL Server's default collation.
+// Connection string: "Data Source=<file>".
 using System;
 using System.Data;
 using System.Data.Common;
