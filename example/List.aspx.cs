@@ -59,10 +59,16 @@ public partial class ListPage : CPageBase
         string dir = Path.Combine(CFuncs.GetUploadPath(true), "files");
         if (CFuncs.IsFolderExists(dir))
         {
+            // Remove: only the file name part is taken, so nothing outside the folder is touched.
+            string remove = Path.GetFileName(CFuncs.QueryStringToStr("remove"));
+            if (remove.IsNotEmpty() && CFuncs.IsFileExists(Path.Combine(dir, remove))) File.Delete(Path.Combine(dir, remove));
             foreach (string file in Directory.GetFiles(dir))
             {
                 string name = Path.GetFileName(file);
-                files.Rows.Add(new CWebFileList.CWebFileListRow(name, name, ResolveUrl("~/upload/files/" + name), string.Empty));
+                CUrl remove_url = new CUrl();
+                remove_url.PageUrl = ResolveUrl("~/List.aspx");
+                remove_url.AppendParam("remove", name);
+                files.Rows.Add(new CWebFileList.CWebFileListRow(name, name, ResolveUrl("~/upload/files/" + name), remove_url.ToString()));
             }
         }
 

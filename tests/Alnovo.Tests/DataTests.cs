@@ -106,13 +106,16 @@ namespace Alnovo.Tests
                 Assert.Equal(new[] { 15m, 7m }, t.Select(r => r["total"].ToDbl()));
 
                 var s1 = new CSql { ParentObject = new CCustomer() };
-                s1.SelectFields.Add("cust_name");
+                s1.SelectFields.Add("grade");
                 s1.WhereFields.Add("cust_name", name + "a");
                 var s2 = new CSql { ParentObject = new CCustomer() };
-                s2.SelectFields.Add("cust_name");
+                s2.SelectFields.Add("grade");
                 s2.WhereFields.Add("cust_name", name + "b");
                 s1.Union.Add(new CUnion(s2));
                 Assert.Equal(2, ad.GetTable(s1).Rows.Count);
+                s1.Union[0].Union = UnionEnum.UNION;
+                s1.RegenerateSqlStatement = true;
+                Assert.Equal(1, ad.GetTable(s1).Rows.Count);
 
                 var q = new CQuery<CCustomer>();
                 Assert.Equal(name + "a", q.GetData(ad, s => s.WhereFields.Add("cust_id", a.cust_id)).cust_name);

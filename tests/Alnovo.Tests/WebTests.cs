@@ -212,6 +212,9 @@ namespace Alnovo.Tests
             Assert.Contains("<TD >" + name + "a</TD>", b.Html);
             Assert.Contains("onmouseover=\"change_css('r0', 'tb_row_over');\"", b.Html);
             Assert.Contains(name + ".txt", b.Html);
+            b.Get(Regex.Match(b.Html, "href=\"/([^\"]*remove=" + name + "\\.txt)\">Remove<").Groups[1].Value);
+            Assert.DoesNotContain("upload/files/" + name + ".txt", b.Html);
+            Assert.False(File.Exists(Path.Combine(ExampleSite.Dir, "upload", "files", name + ".txt")));
             SaveItem(b, new Dictionary<string, string> { { "item_name", name + "d" }, { "category", "B" } });
             b.Get("List.aspx");
             Assert.DoesNotContain("<TD >" + name + "d</TD>", b.Html);

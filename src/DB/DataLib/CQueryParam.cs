@@ -38,7 +38,8 @@ namespace Alnovo.DB.DataLib {
     }
 
     public enum UnionEnum {
-        UNION_ALL
+        UNION_ALL,
+        UNION
     }
 
     /// <summary>

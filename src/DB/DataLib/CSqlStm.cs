@@ -1024,7 +1024,7 @@ namespace Alnovo.DB.DataLib
 					{
 						CFuncs.EmptyStringBuilder(this._sbSql);
 						this.GenSelectSql(obj, obj_sql.Union[i].Sql);
-						sbSqlOrg.Append("\n UNION \n").Append(obj_sql.Union[i].Sql.Sql);
+						sbSqlOrg.Append("\n ").Append(obj_sql.Union[i].Union.ToString().Replace("_", " ")).Append(" \n").Append(obj_sql.Union[i].Sql.Sql);
 					}
 					CFuncs.EmptyStringBuilder(this._sbSql); 
 					this._sbSql.Append(sbSqlOrg.ToString());
