@@ -61,7 +61,7 @@ public partial class ListPage : CPageBase
         {
             // Remove: only the file name part is taken, so nothing outside the folder is touched.
             string remove = Path.GetFileName(CFuncs.QueryStringToStr("remove"));
-            if (remove.IsNotEmpty() && CFuncs.IsFileExists(Path.Combine(dir, remove))) File.Delete(Path.Combine(dir, remove));
+            if (remove.IsNotEmpty()) File.Delete(Path.Combine(dir, remove));
             foreach (string file in Directory.GetFiles(dir))
             {
                 string name = Path.GetFileName(file);
