@@ -80,8 +80,11 @@ namespace Alnovo.Common
 
         public void Add(string name, object value)
         {
-            // Add does not take the lock, and it throws if the name is already present.
-            _oItems.Add(name, value);
+            // Add throws if the name is already present.
+            lock (_sync_obj)
+            {
+                _oItems.Add(name, value);
+            }
         }
 
         /// <summary>
@@ -132,8 +135,6 @@ namespace Alnovo.Common
             {
                 _oItems.RemoveAt(index);
             }
-
-            throw new Exception("This method is not supported.");
         }
 
         public string SessionID
