@@ -78,8 +78,11 @@ namespace Alnovo.Common
 
         public void Add(string name, object value)
         {
-            // Add takes no lock and throws on a duplicate name.
-            _oItems.Add(name, value);
+            // Add throws on a duplicate name.
+            lock (_sync_obj)
+            {
+                _oItems.Add(name, value);
+            }
         }
 
         public void Clear()
