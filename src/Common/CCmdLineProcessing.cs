@@ -140,8 +140,9 @@ namespace Alnovo.Common
                 return _c_file_execute_fail;
             }
 
-            // If Process.Start returns null because no new process was started, this line throws.
+            // If Process.Start returns null because no new process was started, there is nothing to wait for.
             // A timeout returns _c_file_execute_fail and leaves the process running.
+            if (p == null) return _c_cmdline_process_completed;
             if ( p.WaitForExit(iWaitTime) ) 
             { 
                 return _c_cmdline_process_completed; 
