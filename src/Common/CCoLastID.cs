@@ -96,8 +96,8 @@ namespace Alnovo.Common
                     oData_tb_last_id.Rows.Add(oRow);
                 }
 
-                // If the write fails, it is only logged and the ID is still returned. The next
-                // call then reads the old value and hands out the same ID again.
+                // If the write fails, it is logged and the error is passed on, so no ID is handed
+                // out that was not saved.
                 try
                 {
                     oData_tb_last_id.WriteXml(sConfig_file, XmlWriteMode.WriteSchema);
@@ -106,6 +106,7 @@ namespace Alnovo.Common
                 {
                     string sMsg = string.Format("{0}", ex.Message);
                     CLog.LogMsgToTextFile(sMsg);
+                    throw;
                 }
                 return cur_new_id;
             }
