@@ -161,17 +161,21 @@ namespace Alnovo.Common
         
 
         /// <summary>
-        /// Whole-number types go through ToInt, so a large Int64 setting may be cut to int range
-        /// before it is widened again. Decimal and float go through double.
+        /// Short and int go through ToInt; Int64 goes through ToLong, so its full range is kept.
+        /// Decimal and float go through double.
         /// </summary>
         private void SetValue(object result)
         {
             if (result == null) { return; }
 
             Type T3 = typeof(T);
-            if ((T3 == typeof(short)) || (T3 == typeof(int)) || (T3 == typeof(Int64)))
+            if ((T3 == typeof(short)) || (T3 == typeof(int)))
             {
                 _value = (T)Convert.ChangeType(CFuncs.ToInt(result), T3);
+            }
+            else if (T3 == typeof(Int64))
+            {
+                _value = (T)(object)CFuncs.ToLong(result);
             }
             else if ((T3 == typeof(decimal)) || (T3 == typeof(double)) || (T3 == typeof(float)))
             {
