@@ -324,6 +324,7 @@ namespace Alnovo.Common
             }
             else
             {
+                bReqNewSetting = true;
                 for (int i = 0; i < nl.Count; ++i)
                 {
                     if (nl.Item(i).NodeType == XmlNodeType.Element)
