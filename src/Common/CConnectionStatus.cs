@@ -155,9 +155,14 @@ namespace Alnovo.Common
 
         public void Start()
         {
+            lock (_obState_lock)
+            {
+                _ePrev_state = ConnectionStatusEnum.UNKNOWN;
+            }
+            ResetDataState();
             _timer.Start();
-            // Start and Stop always report UNKNOWN, but they don't reset the state fields. After a
-            // restart, ONLINE is not raised again unless the state went OFFLINE first.
+            // Start and Stop always report UNKNOWN. Start clears the state fields, so ONLINE is
+            // raised again when data arrives after a restart.
             if (OnUpdateConnectionStatus != null)
                 OnUpdateConnectionStatus(ConnectionStatusEnum.UNKNOWN); //we always call init
         }
