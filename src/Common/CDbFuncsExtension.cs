@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using Alnovo.Common.Data;
 
@@ -28,7 +29,7 @@ namespace Alnovo.Common
 
         public static void AppendToWhere(this StringBuilder sbWhere, string sFld_name, decimal sFld_value)
         {
-            AppendToWhere(sbWhere, sFld_name, sFld_value.ToString(), CDbFuncs.SqlStmBitOperatorEnum.AND);
+            AppendToWhere(sbWhere, sFld_name, sFld_value.ToString(CultureInfo.InvariantCulture), CDbFuncs.SqlStmBitOperatorEnum.AND);
         }
 
         public static void AppendToWhere(this StringBuilder sbWhere, string sFld_name, Guid sFld_value)
@@ -43,7 +44,7 @@ namespace Alnovo.Common
 
         public static void AppendToWhere_Between(this StringBuilder sbWhere, string sFld_name, decimal start_value, decimal end_value)
         {
-            AppendToWhere_Between(sbWhere, sFld_name, start_value.ToString(), end_value.ToString());
+            AppendToWhere_Between(sbWhere, sFld_name, start_value.ToString(CultureInfo.InvariantCulture), end_value.ToString(CultureInfo.InvariantCulture));
         }
 
         public static void AppendToWhere_Between(this StringBuilder sbWhere, string sFld_name, int start_value, int end_value)
