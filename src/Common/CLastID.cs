@@ -112,14 +112,15 @@ namespace Alnovo.Common
                 try
                 {
                     // Schema is written with the data so ReadXml can rebuild the columns and key
-                    // on the next call. A write failure is logged only, and the same ID can then
-                    // be handed out again.
+                    // on the next call. A write failure is logged and passed on, so no ID is
+                    // handed out that was not saved.
                     dt.WriteXml(sFilename, XmlWriteMode.WriteSchema);
                 }
                 catch (Exception ex)
                 {
                     var sMsg = string.Format("{0}", ex.Message);
                     CLog.LogMsgToTextFile(sMsg);
+                    throw;
                 }
                 return iLastId;
             }
@@ -298,13 +299,18 @@ VALUES ({1}, 1, {2})
             var sql = CDbFuncsExten.FormatString(@"
 update tb_last_id
 set last_id = (
-	select max({1})
+	select coalesce(max({1}), 0)
 	from {0}
 )
 where tb_name = {2}
 
 ", tb_name, id_fld, CDbFuncs.SqlStr(tb_name));
-            ad.ExecSql(sql);
+            // A table with no counter row yet gets one from GetNewID, so the update can set it.
+            if (ad.ExecSql(sql) == 0)
+            {
+                GetNewID(ad, tb_name);
+                ad.ExecSql(sql);
+            }
         }
 
     }
