@@ -31,31 +31,30 @@ namespace Alnovo.Common {
                 _txt_log_queue.Enqueue(sMsg);
             }
 
-            // A stopped thread is thrown away and a new one is started below, so messages queued
-            // after a crash are still written.
-            if (_thread != null)
+            lock (_wait_obj)
             {
-                if (_thread.ThreadState == ThreadState.Stopped)
-                    _thread = null;
-                else
+                // A stopped thread is thrown away and a new one is started below, so messages queued
+                // after a crash are still written.
+                if (_thread != null)
                 {
-                    // Pulse wakes the writer only if it is already waiting. A pulse sent before it
-                    // waits is lost, but the writer loops again, empties the queue first, and only
-                    // then waits.
-                    lock (_wait_obj)
+                    if (_thread.ThreadState == ThreadState.Stopped)
+                        _thread = null;
+                    else
                     {
+                        // Pulse wakes the writer only if it is already waiting. A writer that has not
+                        // yet waited finds the queue not empty under this lock and does not wait.
                         System.Threading.Monitor.Pulse(_wait_obj);
                     }
                 }
-            }
 
-            // Clears the stop flag so a new writer is not told to stop by an earlier Dispose.
-            if (_thread == null)
-            {
-                _stop = false;
+                // Clears the stop flag so a new writer is not told to stop by an earlier Dispose.
+                if (_thread == null)
+                {
+                    _stop = false;
 
-                _thread = new Thread(new ThreadStart(this.DoWork));
-                _thread.Start();
+                    _thread = new Thread(new ThreadStart(this.DoWork));
+                    _thread.Start();
+                }
             }
         }
 
@@ -260,7 +259,11 @@ namespace Alnovo.Common {
                         lock (_wait_obj)
                         {
                             // Waits without a timeout. Only Append or Dispose wakes the thread.
-                            Monitor.Wait(_wait_obj);
+                            bool bIdle;
+                            lock (_lock_obj_txt_log)
+                                bIdle = _txt_log_queue.Count == 0;
+                            if (!_stop && bIdle)
+                                Monitor.Wait(_wait_obj);
                         }
 
                         // If not terminated, reopen the log file.
