@@ -13,9 +13,9 @@ namespace Alnovo.Common
                 if (no_of_decimal < 0)
                 {
                     double factor = Math.Pow(10, -no_of_decimal);
-                    return Math.Round(dInput / factor) * factor;
+                    return Math.Ceiling(dInput / factor) * factor;
                 }
-                return Math.Round(dInput, no_of_decimal);
+                return (double)(Math.Ceiling(Convert.ToDecimal(dInput) * (decimal)Math.Pow(10, no_of_decimal)) / (decimal)Math.Pow(10, no_of_decimal));
             }
             catch (Exception)
             {
