@@ -6,7 +6,7 @@ namespace Alnovo.Common
     {
         public static void Serialize(string file_name, T t)
         {
-            using (Stream s = File.Open(file_name, FileMode.CreateNew))
+            using (Stream s = File.Open(file_name, FileMode.Create))
             {
                 CSerializer<T>.Serialize(s, t);
             }
