@@ -235,9 +235,12 @@ from tb_sys_prop_bin
                     p.prop_group = obj.prop_group;
                 else
                     p.prop_group = CSys_prop.PROP_GROUP_SYSTEM;
-                p.prop_name = obj.prop_name.ToUpper();
+                obj.prop_name = obj.prop_name.ToUpper();
+                p.prop_name = obj.prop_name;
 
                 List<CSys_Prop_Bin> l = CSys_Prop_Bin.GetDataList(ad, p);
+                // GetSql leaves zero ids out, so rows of other organisations are dropped here.
+                if (l != null) l.RemoveAll(x => x.org_id != p.org_id || x.co_id != p.co_id);
                 if (l.IsEmpty() )
                 {
                     // determine if prop_group is supplied
@@ -470,14 +473,15 @@ create table tb_sys_prop_bin (
         }
 
         /// <summary>
-        /// Filters by name only and is case sensitive, since the name is not upper cased here.
+        /// Reads the row of that name, upper cased as Save stores it, with org_id and co_id zero.
         /// </summary>
         public static byte[] GetPropValue(CAdapter ad, String prop_name)
         {
             CQueryParam p = new CQueryParam();
-            p.prop_name = prop_name;
+            p.prop_name = prop_name.ToUpper();
 
             List<CSys_Prop_Bin> list = CSys_Prop_Bin.GetDataList(ad, p);
+            if (list != null) list.RemoveAll(x => x.org_id != 0 || x.co_id != 0);
             if (list.IsNotEmpty())
             {
                 return list[0].prop_value;
