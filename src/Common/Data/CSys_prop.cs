@@ -163,6 +163,22 @@ namespace Alnovo.Common.Data
 
 
         /// <summary>
+        /// Returns the rows of GetDataList whose org_id and co_id equal those of param, zero
+        /// included.
+        /// </summary>
+        private static List<CSys_prop> GetExactList( CAdapter ad, CQueryParam param )
+        {
+            List<CSys_prop> list = CSys_prop.GetDataList( ad, param );
+            if ( list != null )
+            {
+                list.RemoveAll( x => x.org_id != param.org_id || x.co_id != param.co_id );
+            }
+            return list;
+        }
+
+
+
+        /// <summary>
         /// Returns the first match only; null means no row or a failed query.
         /// </summary>
         public static string GetValue( CAdapter ad, CQueryParam param )
@@ -212,7 +228,7 @@ namespace Alnovo.Common.Data
 
                 // A null result from a failed query also counts as empty here, so an insert is
                 // tried.
-                List<CSys_prop > l = CSys_prop.GetDataList(ad, p);
+                List<CSys_prop > l = CSys_prop.GetExactList(ad, p);
                 if (l.IsEmpty() )
                 {
                     // determine if prop_group is supplied
@@ -455,7 +471,8 @@ CREATE TABLE tb_sys_prop (
                 CQueryParam p = new CQueryParam();
                 p.prop_name = prop_name;
 
-                string value = CSys_prop.GetValue(ad, p);
+                List<CSys_prop> l = CSys_prop.GetExactList(ad, p);
+                string value = l.IsNotEmpty() ? l[0].prop_value : null;
                 if (value.IsEmpty())
                 {
                     return default_prop_value;
@@ -539,7 +556,7 @@ CREATE TABLE tb_sys_prop (
             obj.prop_name = obj.prop_name.ToUpper();
             p.prop_name = obj.prop_name;
 
-            List<CSys_prop> l = CSys_prop.GetDataList(ad, p);
+            List<CSys_prop> l = CSys_prop.GetExactList(ad, p);
 
             return l.IsNotEmpty();
         }
