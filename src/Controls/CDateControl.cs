@@ -252,10 +252,12 @@ namespace Alnovo.Controls
         {
             get
             {
+                this.EnsureChildControls();
                 return _day_cbo.BackColor;
             }
             set
             {
+                this.EnsureChildControls();
                 this._day_cbo.BackColor = value;
                 this._mth_cbo.BackColor = value;
                 this._yr_cbo.BackColor = value;
