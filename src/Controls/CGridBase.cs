@@ -16,7 +16,7 @@ namespace Alnovo.Controls
     /// <summary>
     /// Base for HTML table grids: subclasses supply data through OnGetData and columns through
     /// OnInitColHeader, and this class writes the header, rows and footer. When CacheData is on,
-    /// the data table is kept in Session under a key built per login user and pk_id.
+    /// the data table is kept in Session under a key built per grid type, login user and pk_id.
     /// </summary>
     [ToolboxItem(false)]
     public class CGridBase : System.Web.UI.Control
@@ -131,18 +131,18 @@ namespace Alnovo.Controls
         /// <returns></returns>
         public string GetTbCacheName()
         {
-            // With no user, the key is just pk_id; for example pk_id 7 gives "7", which every
-            // anonymous visitor shares.
+            // With no user, the key is the grid type name and pk_id, which every anonymous
+            // visitor shares.
             IUser u = CFuncs.GetCurrentUserObjByIUser();
             string s;
 
             if (u != null)
             {
-                s = GetTbCacheName(u, _pk_id);
+                s = GetType().FullName + GetTbCacheName(u, _pk_id);
             }
             else
             {
-                s = _pk_id.ToString();
+                s = GetType().FullName + _pk_id.ToString();
             }
 
 
