@@ -34,12 +34,12 @@ namespace Alnovo.Controls
         }
 
 
-        [DefaultValue(false)]
+        [DefaultValue(true)]
         public bool AlwaysCheckImageUrlOnThemeFolder
         {
             get
             {
-                // A missing entry returns true, even though DefaultValue says false.
+                // A missing entry returns true, matching DefaultValue.
                 string ret = CFuncs.ToStr(ViewState["AlwaysCheckImageUrlOnThemeFolder"]);
                 if (CFuncs.IsEmpty(ret))
                 {
@@ -77,7 +77,7 @@ namespace Alnovo.Controls
                 {
                     this.ImageUrl = this.ImageUrl.Replace("~", "~/App_Themes/" + this.Page.Theme);
                 }
-                else if( !this.Page.IsPostBack )
+                else if( !AlwaysCheckImageUrlOnThemeFolder && !this.Page.IsPostBack )
                 {
                     // Without the always-check option, the URL is rewritten only on the first
                     // load, as in CImage.
