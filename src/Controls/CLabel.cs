@@ -43,12 +43,12 @@ namespace Alnovo.Controls
             }
         }
 
-        [DefaultValue(true)]
+        [DefaultValue(false)]
         public bool UseGlobalSetting
         {
             get
             {
-                // An unset entry reads as false, even though DefaultValue says true.
+                // An unset entry reads as false, which matches DefaultValue.
                 return CFuncs.ToBool(ViewState["UseGlobalSetting"]);
             }
             set
