@@ -142,12 +142,11 @@ namespace Alnovo.Controls
                         if (e.Row.Cells[i].Controls.Count > 0)
                         {
                             DataControlFieldHeaderCell c1 = (DataControlFieldHeaderCell)e.Row.Cells[i];
-                            // Assumes every header cell with controls has a LinkButton first,
-                            // which is the case when sorting is on; other content makes this cast
-                            // throw.
-                            LinkButton lb = (LinkButton)c1.Controls[0];
+                            // A header cell with controls has a LinkButton first when sorting is
+                            // on; other content is left unstyled.
+                            LinkButton lb = c1.Controls[0] as LinkButton;
 
-                            lb.Attributes.Add("class", HeaderStyle.CssClass);
+                            if (lb != null) lb.Attributes.Add("class", HeaderStyle.CssClass);
                         }
                     }
 
