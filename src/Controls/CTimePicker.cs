@@ -61,12 +61,16 @@ namespace Alnovo.Controls
                         string s = value;
                         int idx = s.IndexOf(':');
                         // Input like "2:30 pm" becomes hour "2" and minute "30", then "14:30". A
-                        // trailing "pm" adds 12 even to hour 12.
+                        // trailing "pm" adds 12 except to hour 12, and "12 am" becomes hour 0.
                         string hour = CFuncs.Left(s, idx);
                         string minute = CFuncs.Mid(s, idx + 1, 2);
                         if (s.ToLower().Contains("pm") && s.ToLower().EndsWith("pm"))
                         {
-                            hour = (hour.ToInt() + 12).ToString();
+                            hour = (hour.ToInt() % 12 + 12).ToString();
+                        }
+                        else if (s.ToLower().EndsWith("am") && hour.ToInt() == 12)
+                        {
+                            hour = "0";
                         }
                         DateTime dt = CFuncs.ToTime(hour, minute);
                         base.Text = dt.ToString(TIME_FORMAT);
@@ -94,7 +98,11 @@ namespace Alnovo.Controls
                     string minute = CFuncs.Mid(s, idx + 1, 2);
                     if( s.ToLower().Contains("pm") && s.ToLower().EndsWith("pm"))
                     {
-                        hour = (hour.ToInt() + 12).ToString();
+                        hour = (hour.ToInt() % 12 + 12).ToString();
+                    }
+                    else if (s.EndsWith("am") && hour.ToInt() == 12)
+                    {
+                        hour = "0";
                     }
                     DateTime dt = CFuncs.ToTime(hour, minute);
                     return dt;
