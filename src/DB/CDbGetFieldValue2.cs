@@ -143,6 +143,8 @@ namespace Alnovo.DB
         public CDbGetCount2(object host_cls)
         {
             this.HostClass = host_cls;
+            this._agg_func = CDbFuncs.SQLAggregateFuncEnum.agg_Count;
+            this._sFld_name = "*";
         }
 
         public CDbGetCount2(object host_cls, string sWhere)
@@ -172,6 +174,7 @@ namespace Alnovo.DB
         public CDbGetMax2(object host_cls)
         {
             this.HostClass = host_cls;
+            this._agg_func = CDbFuncs.SQLAggregateFuncEnum.agg_Max;
         }
 
         public CDbGetMax2(object host_cls, string sFld_name, string sWhere)
@@ -201,6 +204,7 @@ namespace Alnovo.DB
         public CDbGetMin2(object host_cls)
         {
             this.HostClass = host_cls;
+            this._agg_func = CDbFuncs.SQLAggregateFuncEnum.agg_Min;
         }
 
         public CDbGetMin2(object host_cls, string sFld_name, string sWhere)
@@ -230,6 +234,7 @@ namespace Alnovo.DB
         public CDbGetSum2(object host_cls)
         {
             this.HostClass = host_cls;
+            this._agg_func = CDbFuncs.SQLAggregateFuncEnum.agg_Sum;
         }
 
         public CDbGetSum2(object host_cls, string sFld_name, string sWhere)
@@ -259,6 +264,7 @@ namespace Alnovo.DB
         public CDbGetAverage2(object host_cls)
         {
             this.HostClass = host_cls;
+            this._agg_func = CDbFuncs.SQLAggregateFuncEnum.agg_Average;
         }
 
         public CDbGetAverage2(object host_cls, string sFld_name, string sWhere)
@@ -293,6 +299,8 @@ namespace Alnovo.DB
         public CDbIsUnique2(object host_cls)
         {
             this.HostClass = host_cls;
+            this._agg_func = CDbFuncs.SQLAggregateFuncEnum.agg_Count;
+            this._sFld_name = "*";
         }
 
         public CDbIsUnique2(object host_cls, string sUnique_fld, string sUnique_fld_value, string sPk_fld, string sPk_fld_value)
