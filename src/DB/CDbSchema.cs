@@ -146,8 +146,8 @@ namespace Alnovo.DB
 				if(cn is OleDbConnection)
 				{
 					// OleDb Tables restrictions are catalog, schema, table name and type. The
-					// object type is passed in the schema slot, as it is for SqlClient below.
-					object [] arrRestrictions = new object [4]{sCatalog,sObj_type,null,null};
+					// object type is passed in the type slot, as it is for SqlClient below.
+					object [] arrRestrictions = new object [4]{sCatalog,null,null,sObj_type};
 					tb_data = ((OleDbConnection)cn).GetOleDbSchemaTable(OleDbSchemaGuid.Tables, arrRestrictions);
 				}
 				else if(cn is System.Data.Odbc.OdbcConnection)
@@ -156,7 +156,7 @@ namespace Alnovo.DB
 				}
 				else if(cn is SqlConnection)
 				{
-					string [] arrRestrictions = new string [4]{sCatalog,sObj_type,null,null};
+					string [] arrRestrictions = new string [4]{sCatalog,null,null,sObj_type};
 					tb_data = ((SqlConnection)cn).GetSchema("Tables",arrRestrictions);
 					DataTable tb_procs = ((SqlConnection)cn).GetSchema(SqlClientMetaDataCollectionNames.Procedures,arrRestrictions);
 					// SqlClient lists procedures separately, so they are merged into the Tables
@@ -888,6 +888,7 @@ join sys.columns c2 on c2.object_id = i.object_id and  c2.column_id = c.column_i
 where o.type not in ('s',  'it')
 and i.name is not null
 
+and o.name="+CDbFuncs.SqlStr(sObj_name) +@"
 and i.name="+CDbFuncs.SqlStr(idx_name) +@" order by index_column_id";
 
 					// The sys catalog views query is tried first. If it throws, the IndexColumns
@@ -1452,10 +1453,18 @@ and i.name="+CDbFuncs.SqlStr(idx_name) +@" order by index_column_id";
 				else
 					v = string.Format("{0}({1})", data_type, max_len);
 			}
-			else if(CFuncs.IsEqual(data_type, "float") || CFuncs.IsEqual(data_type, "numeric") || CFuncs.IsEqual(data_type, "decimal"))
+			else if(CFuncs.IsEqual(data_type, "float"))
 			{
-				// Precision and scale are always written for these types, for example float with
-				// 53 and 0 gives "float(53,0)".
+				// float takes only a precision, for example float with 53 gives "float(53)".
+				if(precision > 0)
+					v = string.Format("{0}({1})", data_type, precision);
+				else
+					v = data_type;
+			}
+			else if(CFuncs.IsEqual(data_type, "numeric") || CFuncs.IsEqual(data_type, "decimal"))
+			{
+				// Precision and scale are always written for these types, for example numeric
+				// with 18 and 2 gives "numeric(18,2)".
 				v = string.Format("{0}({1},{2})", data_type, precision, scale);
 			}
 			else
@@ -1978,7 +1987,7 @@ and i.name="+CDbFuncs.SqlStr(idx_name) +@" order by index_column_id";
 			}
 			else if(t == typeof(System.DateTime))
 			{
-				iDbType = OleDbType.DBDate;
+				iDbType = OleDbType.DBTimeStamp;
 			}
 			else if(t == typeof(float) || t == typeof(decimal))
 			{
