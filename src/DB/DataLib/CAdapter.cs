@@ -249,6 +249,7 @@ namespace Alnovo.DB.DataLib
             set
             {
                 _cn = value;
+                _bInit_cn = false;
             }
         }
 
@@ -265,6 +266,7 @@ namespace Alnovo.DB.DataLib
             set
             {
                 _tx = value;
+                _bInit_tx = false;
             }
         }
 
@@ -1260,6 +1262,7 @@ namespace Alnovo.DB.DataLib
             string[] arr_sql_stm = sql_script.Split(new string[] { separator }, StringSplitOptions.None);
             using (IDbCommand cmd = DbConn.CreateCommand())
             {
+                cmd.Transaction = DbTrans;
                 cmd.CommandTimeout = 3600;
 
                 for (int i = 0; i < arr_sql_stm.Length; i++)
