@@ -134,10 +134,10 @@ namespace Alnovo.DB.DataLib {
                         if (bInclude_time_value) {
                             // For 13:45:10 on 2020-01-05 this gives the date prefix around
                             // "2020-01-05 13:45:10". Milliseconds are dropped.
-                            s = CDbFuncs.DatePrefix + dt.ToString("yyyy-MM-dd") + " " + dt.ToString("HH:mm:ss") + CDbFuncs.DatePrefix;
+                            s = CDbFuncs.DatePrefix + dt.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + " " + dt.ToString("HH:mm:ss", CultureInfo.InvariantCulture) + CDbFuncs.DatePrefix;
                         }
                         else {
-                            s = CDbFuncs.DatePrefix + dt.ToString("yyyy-MM-dd") + CDbFuncs.DatePrefix;
+                            s = CDbFuncs.DatePrefix + dt.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + CDbFuncs.DatePrefix;
                         }
                     }
                 }
