@@ -551,7 +551,7 @@ namespace Alnovo.DB.DataLib
         /// Load data exchange list from implemented interface during object initialization
         /// </summary>
         public void LoadDataExchangeSetup() {
-            IDataExchange d = (IDataExchange)ObjectFactory.CreateObject();
+            IDataExchange d = CreateObject() as IDataExchange;
 
             if (d != null && _data_exchange_list == null) {
                 _data_exchange_list = d.LoadDataExchangeSetup();
