@@ -138,8 +138,8 @@ namespace Alnovo.DB.DataLib
 						{
 							if (CFuncs.ToLong(cur_val) == 0)
 							{
-								cur_val = CLastID.GetNewID(this.DbConn,this.DbTrans,info.TableName);
 								b_do_update = true;
+								cur_val = CLastID.GetNewID(this.DbConn,this.DbTrans,info.TableName);
 							}
 						}
 						else if (info.PrimaryKey[0].DataType == DbType.Int16 || info.PrimaryKey[0].DataType == DbType.Int32 || info.PrimaryKey[0].DataType == DbType.UInt16
@@ -149,8 +149,8 @@ namespace Alnovo.DB.DataLib
 							{
 								// A new id from CLastID is cast to int for the smaller integer
 								// keys, so any value above int range overflows or wraps.
-								cur_val = (int)CLastID.GetNewID(this.DbConn,this.DbTrans,info.TableName);
 								b_do_update = true;
+								cur_val = (int)CLastID.GetNewID(this.DbConn,this.DbTrans,info.TableName);
 							}
 						}
 						else if (info.PrimaryKey[0].DataType == DbType.Guid)
@@ -184,7 +184,7 @@ namespace Alnovo.DB.DataLib
 							dict[id_prop].SetValue(obj, cur_val, null);
 						}
 					}
-					catch { }
+					catch { if (b_do_update) throw; }
 				}
 			}
 			return ret;
