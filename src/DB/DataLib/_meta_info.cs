@@ -107,9 +107,15 @@ namespace Alnovo.DB.DataLib {
                     } else {
                         rst = new CMetaInfo(obj_type);
                         rst.MarkAutoCreateMetaInfo(true);
-                        // This add is not under _lock_obj, so two threads missing the same type at
-                        // once can both reach it and the second add throws.
-                        base.Add(obj_type, rst);
+                        // The key is checked again under _lock_obj so that two threads missing the
+                        // same type at once share the first entry added.
+                        lock (_lock_obj) {
+                            if (ContainsKey(obj_type)) {
+                                rst = base[obj_type];
+                            } else {
+                                base.Add(obj_type, rst);
+                            }
+                        }
                     }
                     return rst;
                 }
