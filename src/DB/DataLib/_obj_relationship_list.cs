@@ -59,14 +59,16 @@ namespace Alnovo.DB.DataLib {
             }
 
             try {
-                // Runs on every lookup, even after a hit, so the same relationships are added to
-                // the list again each time.
+                // Runs on every lookup, even after a hit; relationships already in the list are
+                // not added again.
                 var obj = Activator.CreateInstance(parent_type);
                 if (obj is ILoadObjectRelationship) {
                     var li = obj as ILoadObjectRelationship;
                     CObjectRelationshipList ofl = li.LoadObjectRelationship();
                     foreach (var r in ofl) {
-                        Add(r);
+                        if (!Exists(p => p.ParentType == r.ParentType && p.ChildType == r.ChildType)) {
+                            Add(r);
+                        }
 
                         // A match from the freshly loaded relationships replaces any match found
                         // earlier.
