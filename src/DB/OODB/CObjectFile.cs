@@ -813,6 +813,7 @@ namespace Alnovo.DB.OODB
 
             InitBinaryFormatter();
             _obj_size_memory_stream.SetLength(10);
+            _obj_size_memory_stream.Position = 0;
 
             object o = Activator.CreateInstance(type);
             _binary_formatter.Serialize(_obj_size_memory_stream, o);
@@ -832,6 +833,7 @@ namespace Alnovo.DB.OODB
 
             InitBinaryFormatter();
             _obj_size_memory_stream.SetLength(10);
+            _obj_size_memory_stream.Position = 0;
 
             try
             {
