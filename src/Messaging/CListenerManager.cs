@@ -185,11 +185,14 @@ namespace Alnovo.Messaging
 
             if (list.Count > 0)
             {
-                foreach (CListenerInfo info in list)
+                lock (_listener_lock_obj)
                 {
-                    // This removal runs outside _listener_lock_obj, unlike every other change to
-                    // the list.
-                    _listener.Remove(info);
+                    foreach (CListenerInfo info in list)
+                    {
+                        // This removal runs under _listener_lock_obj, like every other change to
+                        // the list.
+                        _listener.Remove(info);
+                    }
                 }
             }
         }
