@@ -73,13 +73,13 @@ namespace Alnovo.Messaging
 
 
         /// <summary>
-        /// Replaces the message but leaves _attachments as it was, so paths from an earlier message
-        /// are still saved with this one.
+        /// Replaces the message and starts a new, empty file path list for it.
         /// </summary>
         public void AttachMsg(MailMessage msg)
         {
             _msg = msg;
             _send_status = MailSendStatus.Pending;
+            _attachments = new ArrayList();
         }
 
         public MailMessage CreateMsg()
@@ -494,13 +494,13 @@ namespace Alnovo.Messaging
             try
             {
                 CAdapter ad = new CAdapter((IDbConnection)cn, (IDbTransaction)tx);
-                // row_guid is returned whatever iResult says; a failed save shows up only in the
-                // debug output, not in the return value.
+                // row_guid is returned only when iResult says the save succeeded; otherwise
+                // Guid.Empty is returned.
                 int iResult = DataV3.CMail.Save(item, ad);
 
                 Debug.WriteLine(string.Format("{0}-CMail.SaveNew3 => {1}", DateTime.Now.ToString("d/MMM/yy @ HH:mm:ss.fff"), CFuncResult.IsOK(iResult) ? "saved ok" : "failed to save"));
 
-                return item.row_guid;
+                return CFuncResult.IsOK(iResult) ? item.row_guid : Guid.Empty;
             }
             catch (Exception ex)
             {
