@@ -214,9 +214,10 @@ WHERE sent_status_id=0
                                     mail.AttachFile(s);
                                 }
 
-                                // Only the first address is taken with To.Add, and CC is selected
-                                // but never used.
+                                // Only the first address is taken with To.Add; CC addresses are
+                                // appended from cc_to_email.
                                 mail.GetMsg().To.Add(CFuncs.ToStr(dt.Rows[i]["send_to_email"]));
+                                AppendEmail(mail.GetMsg().CC, CFuncs.ToStr(dt.Rows[i]["cc_to_email"]));
                                 mail.GetMsg().Subject = CFuncs.ToStr(dt.Rows[i]["subject"]);
                                 mail.GetMsg().Body = CFuncs.ToStr(dt.Rows[i]["body_text"]);
                                 mail.MailGuid = CFuncs.ToGuid(dt.Rows[i]["row_guid"]);
