@@ -177,9 +177,8 @@ namespace Alnovo.Messaging.Notification
               DateTime.Now.ToString("d/MMM/yy @ HH:mm:ss.fff"),
               CFuncs.WhoCalledMe(),
               ex.Message));
-            // In synchronous mode a throwing callback removes every entry with the same name and
-            // client, not just the one that failed.
-            Remove(cd.notification_name, cd.client);
+            // In synchronous mode a throwing callback removes only its own entry.
+            Remove(item);
           }
         }
       }
