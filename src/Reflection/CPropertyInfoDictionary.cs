@@ -165,7 +165,7 @@ namespace Alnovo.Reflection
         private string GenerateKey(string sProp_name)
         {
             // Example: "Rpt_Id" becomes "krpt_id", so "RPT_ID" and "rpt_id" map to the same entry.
-            return "k" + sProp_name.ToLower();
+            return "k" + sProp_name.ToLowerInvariant();
         }
 
         /// <summary>
