@@ -529,7 +529,7 @@ namespace Alnovo.Statistics
                 {
                     // The residual sum of squares is Syy - Sxy²/Sxx. If Sxx is 0 it stays 0, so
                     // the error comes out as 0.
-                    rss_values = syy - Math.Pow ( sxy, 2 ) / sxx;
+                    rss_values = Math.Max ( 0.0, syy - Math.Pow ( sxy, 2 ) / sxx );
                 }
 
                 // Divides by n - 2, the regression degrees of freedom. With two or fewer points
