@@ -121,6 +121,7 @@ namespace Alnovo.Threading
                 this._main_thread.IsBackground = this._is_background_thread;
                 // ToStr is used so that a null name does not fail here.
                 this._main_thread.Name = this._thread_pool_name.ToStr();
+                this._has_init = true;
                 this._main_thread.Start();
             }
             catch (Exception ex)
@@ -299,7 +300,7 @@ namespace Alnovo.Threading
                     {
                         // Blocks until Add or Stop pulses. After waking, p_callback is still null,
                         // so the loop goes round and dequeues again.
-                        lock ( _signal_lock_obj ) { Monitor.Wait ( _signal_lock_obj ); }
+                        lock ( _signal_lock_obj ) { if (this.CurrentItemInQueueCount == 0 && !this._stop.GetValue()) Monitor.Wait ( _signal_lock_obj ); }
                     }
 
                     // 
@@ -309,7 +310,7 @@ namespace Alnovo.Threading
                     {
                         // Items are dispatched strictly in queue order: the dispatcher blocks on
                         // this item until a worker is free, and later items wait behind it.
-                        while (is_thread_created)
+                        while (is_thread_created && !this._stop.GetValue())
                         {
                             callback_thread = this.FindFreeThread();
                             if (callback_thread != null)
@@ -321,7 +322,7 @@ namespace Alnovo.Threading
                             {
                                 is_thread_created = true; 
                                 // Polls every 10 ms while all workers are busy and the pool is at
-                                // its limit. The stop flag is not checked in this inner loop.
+                                // its limit. The stop flag ends this inner loop.
                                 Thread.Sleep(10);
                             }
                         }//while
@@ -372,7 +373,7 @@ namespace Alnovo.Threading
                     {
                         // The count is checked again under the lock because MaxThreadInPool can
                         // lower the limit or trim the list between the two lock sections.
-                        if (this._thread_pool.Count < this._max_thread_in_pool.GetValue())
+                        if (!this._stop.GetValue() && this._thread_pool.Count < this._max_thread_in_pool.GetValue())
                         {
                             // Ids start at 1 and are never reused, even after workers are removed.
                             this._thread_id++;
@@ -434,8 +435,7 @@ namespace Alnovo.Threading
         public void Start()
         {
             // A second Start is ignored until Stop clears the flag. The constructor also starts a
-            // dispatcher but does not set this flag, so the first Start after construction
-            // launches a second dispatcher.
+            // dispatcher and sets this flag, so Start after construction does nothing.
             if (this._has_init) return;
             this._has_init = true;
             //
@@ -605,7 +605,8 @@ namespace Alnovo.Threading
         /// </summary>
         public void Dispose()
         {
-            // This only drops references. It does not signal the dispatcher or stop the workers.
+            // Stops the dispatcher and the workers, then drops references.
+            this.Stop();
             if ( this._process_queue != null )
                 this._process_queue.Clear();
             this._process_queue = null;
