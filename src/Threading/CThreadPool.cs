@@ -404,7 +404,11 @@ namespace Alnovo.Threading
 							}
 							finally
 							{
-								_callback.SetValue(null);
+								_callback.RunProcess(delegate()
+								{
+									if (ReferenceEquals(_callback.GetValue(), item))
+										_callback.SetValue(null);
+								});
 								_process_time.SetValue(DateTime.Now);
 								_is_busy.SetValue(false);
 							}
