@@ -72,32 +72,37 @@ namespace Alnovo.Threading
                 lock (_queue_lock_obj)
                 {
                     this._queue.Enqueue(item);
-                }
 
-                // A dispatch thread is created on the first Add, or again when the previous one
-                // has ended.
-                if (this._dispatch_thread == null ||
-                    this._dispatch_thread.ThreadState == ThreadState.Stopped)
-                {
-                    this._dispatch_thread = null;
-                    // The stop flag is reset so that a queue restarted after Stop can run again.
-                    this._stop_thread = false;
-
-                    try
+                    // A dispatch thread is created on the first Add, or again when the previous one
+                    // has ended.
+                    if (this._dispatch_thread == null ||
+                        this._dispatch_thread.ThreadState == ThreadState.Stopped)
                     {
-                        this._dispatch_thread = new Thread(this.ProcessItem);
-                        this._dispatch_thread.Name = this._thread_name;
-                        this._dispatch_thread.IsBackground = true;
-                        this._dispatch_thread.Start();
-                        // A freshly started thread checks the queue before it waits, so it needs
-                        // no pulse.
-                        developer_mode = false;
+                        this._dispatch_thread = null;
+                        // The stop flag is reset so that a queue restarted after Stop can run again.
+                        this._stop_thread = false;
 
+                        try
+                        {
+                            this._dispatch_thread = new Thread(this.ProcessItem);
+                            this._dispatch_thread.Name = this._thread_name;
+                            this._dispatch_thread.IsBackground = true;
+                            this._dispatch_thread.Start();
+                            // A freshly started thread checks the queue before it waits, so it needs
+                            // no pulse.
+                            developer_mode = false;
+
+                        }
+                        catch (Exception ex)
+                        {
+                            CLogEx.AppendError(ex);
+                            return false;
+                        }
                     }
-                    catch (Exception ex)
+                    else
                     {
-                        CLogEx.AppendError(ex);
-                        return false;
+                        // The running thread has not yet left its loop, so it carries on with the queue.
+                        this._stop_thread = false;
                     }
                 }
 
@@ -122,15 +127,20 @@ namespace Alnovo.Threading
             T item = default(T);
             try
             {
-                // The flag is volatile so that this loop sees a Stop from another thread without
-                // taking a lock.
-                while (!this._stop_thread)
+                // The flag is read under the queue lock, so an Add can take back a Stop that this
+                // loop has not yet acted on.
+                while (true)
                 {
                     //
                     // Remove the item from queue
                     // 
                     lock (_queue_lock_obj)
                     {
+                        if (this._stop_thread)
+                        {
+                            this._dispatch_thread = null;
+                            break;
+                        }
                         if (this._queue.Count > 0)
                         {
                             item = this._queue.Dequeue();
@@ -194,7 +204,10 @@ namespace Alnovo.Threading
                         {
                             // Waits until Add or Stop pulses. Spurious wakeups are harmless
                             // because the loop checks the queue again.
-                            Monitor.Wait(_signal_lock_obj);
+                            if (!this._stop_thread && this.Count == 0)
+                            {
+                                Monitor.Wait(_signal_lock_obj);
+                            }
                         }
                     }
                 }//while
