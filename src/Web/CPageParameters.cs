@@ -50,7 +50,7 @@ namespace Alnovo.Web
                         System.Web.UI.WebControls.TextBox ctl = (System.Web.UI.WebControls.TextBox)_param[i].Ctl;
                         if (ctl.Enabled.IsFalse() || ctl.ReadOnly.IsTrue())
                         {
-                            string ss1 = pg.Request.Form[ctl.UniqueID];
+                            string ss1 = pg.Request.Form[ctl.UniqueID] ?? ctl.Text;
                             CFuncs.SetSessionParam(CFuncs.GetPgSessParam(ctl.ID), ss1);
                             if (ctl.Text.IsNotEqual(ss1))
                             {
