@@ -155,7 +155,7 @@ namespace Alnovo.Web
                 string url1 = pg.Request.Url.ToString();
                 //remove the query string
                 int pos1 = url1.ToLower().IndexOf(".aspx");
-                url1 = url1.Left(pos1 + 5);
+                url1 = pos1 >= 0 ? url1.Left(pos1 + 5) : RemoveQueryString(url1);
                 url1 = url1 + "?" + query_str;
                 pg.Response.Redirect(url1);
             }
@@ -172,7 +172,7 @@ namespace Alnovo.Web
                 {
                     //remove the query string
                     int pos1 = url1.ToLower().IndexOf(".aspx");
-                    url1 = url1.Left(pos1 + 5);
+                    url1 = pos1 >= 0 ? url1.Left(pos1 + 5) : RemoveQueryString(url1);
                 }
                 pg.Response.Redirect(url1);
             }
