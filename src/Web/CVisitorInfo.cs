@@ -203,7 +203,7 @@ namespace Alnovo.Web
             {
                 //the X-Forwarded-For may return 'ip:port' instead of just ip address
                 //so we need to parse out the ':xxx'
-                if (ss1.Contains(":"))
+                if (ss1.Count(c => c == ':') == 1)
                 {
                     string[] ss3 = ss1.Split(':');
                     return ss3[0];
