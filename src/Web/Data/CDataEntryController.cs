@@ -52,6 +52,7 @@ namespace Alnovo.Web.Data
                 
         private bool _should_save_data = true;
         private bool _is_child_control = false;
+        private bool _failed_to_save_raised = false;
 
         private List<IDataEntryController> _custom_controls = new List<IDataEntryController>();
 
@@ -259,14 +260,14 @@ namespace Alnovo.Web.Data
 
                         // An empty label means nothing explained the failure, so the generic text
                         // is shown; otherwise the message already set is kept and listeners are
-                        // told.
+                        // told unless the inner save already told them.
                         if (Messages.IsEmptyMessage())
                         {
                             Messages.ShowMessage(Messages.FailedToSaveMessage);
                         }
                         else
                         {
-                            if (OnFailedToSave != null)
+                            if (OnFailedToSave != null && _failed_to_save_raised == false)
                             {
                                 OnFailedToSave(_business_object, _parent_biz_object, ad);
                             }
@@ -317,6 +318,7 @@ namespace Alnovo.Web.Data
             // Cleared on every save because DoSaveData refills the list while walking the page;
             // without this, nested controllers from an earlier call would be saved twice.
             _custom_controls.Clear();
+            _failed_to_save_raised = false;
 			_parent_biz_object = parent_biz_object;
 
             // Controls are copied into the object before the ShouldSaveData check, so even when
@@ -391,6 +393,7 @@ namespace Alnovo.Web.Data
                 if (OnFailedToSave != null)
                 {
                     OnFailedToSave(_business_object, _parent_biz_object, ad);
+                    _failed_to_save_raised = true;
                 }
 			}
 			catch(Exception ex)
@@ -427,6 +430,7 @@ namespace Alnovo.Web.Data
                     if (OnFailedToSave != null)
                     {
                         OnFailedToSave(_business_object, _parent_biz_object, ad);
+                        _failed_to_save_raised = true;
                     }
                 }
 			}			
@@ -630,7 +634,14 @@ namespace Alnovo.Web.Data
                 }
                 else if (ctl is RadioButtonList)
                 {
-                    (ctl as RadioButtonList).SelectedValue = CFuncs.ToStr(val);
+                    try
+                    {
+                        (ctl as RadioButtonList).SelectedValue = CFuncs.ToStr(val);
+                    }
+                    catch
+                    {
+
+                    }
                 }
                 else if (ctl is Image)
                 {
