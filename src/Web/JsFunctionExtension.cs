@@ -111,10 +111,9 @@ namespace Alnovo.Web
             if (!pg.ClientScript.IsStartupScriptRegistered(key))
             {
                 var sb = string.Empty;
-                // Only single quotes are escaped, because the message goes inside a single-quoted
-                // JavaScript literal. For example, it's becomes it\'s. Backslashes and line breaks
-                // in msg are left as they are.
-                msg = msg.Replace("'", @"\'");
+                // The message goes inside a single-quoted JavaScript literal, so backslashes,
+                // single quotes and line breaks are escaped. For example, it's becomes it\'s.
+                msg = msg.Replace(@"\", @"\\").Replace("'", @"\'").Replace("\r", @"\r").Replace("\n", @"\n");
 
                 if (alert_in == AlertMsgIn.AlertFunc)
                 {
@@ -217,10 +216,9 @@ namespace Alnovo.Web
         // --------------------------------------
         public static void ShowMsgWithJsAndJumpToUrl(this System.Web.UI.Page pg, string key, string msg, string url)
         {
-            // The URL goes into a single-quoted JavaScript literal without escaping, so a quote
-            // inside url ends the string early. A default Info alert runs first and the redirect
-            // follows once it is closed.
-            var js = "window.location.href='{0}';".FormatString(url);
+            // The URL is encoded as a JavaScript string before it goes into a single-quoted
+            // literal. A default Info alert runs first and the redirect follows once it is closed.
+            var js = "window.location.href='{0}';".FormatString(HttpUtility.JavaScriptStringEncode(url));
 
             ShowMsgWithJs(pg, key, msg, js);
         }
