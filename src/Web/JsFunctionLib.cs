@@ -333,9 +333,9 @@ namespace Alnovo.Web
         /// <param name="at_end_request">true: 在 Request End 時才執行</param>
         public static void RegisterAjaxStartupScript(Page pg, string key, string func_name, bool at_end_request = true)
         {
-            // The check is done through ClientScript on both paths, the same way as in
-            // ShowMsgWithJs.
-            if (pg.ClientScript.IsStartupScriptRegistered(key).IsFalse())
+            // The check is done through ClientScript on both paths, under the page type that the
+            // script is registered with.
+            if (pg.ClientScript.IsStartupScriptRegistered(pg.GetType(), key).IsFalse())
             {
                 //
                 // If there is a ScriptManager object in the page,
@@ -343,6 +343,7 @@ namespace Alnovo.Web
                 // of Page.ClientScript.RegisterStartupScript(...)
                 //
                 string s;
+                var flag = HttpUtility.JavaScriptStringEncode("__startup_" + key);
 
                 if (HasScriptManager())
                 {
@@ -351,11 +352,11 @@ namespace Alnovo.Web
                         // The handler is only attached here, not called. It runs at the end or
                         // start of each asynchronous postback, so func_name must be a function
                         // reference and not a call.
-                        s = "Sys.WebForms.PageRequestManager.getInstance().add_endRequest({0});".FormatString(func_name);
+                        s = string.Format("if (!window['{1}']) {{ window['{1}'] = true; Sys.WebForms.PageRequestManager.getInstance().add_endRequest({0}); }}", func_name, flag);
                     }
                     else
                     {
-                        s = "Sys.WebForms.PageRequestManager.getInstance().add_beginRequest({0});".FormatString(func_name);
+                        s = string.Format("if (!window['{1}']) {{ window['{1}'] = true; Sys.WebForms.PageRequestManager.getInstance().add_beginRequest({0}); }}", func_name, flag);
                     }
 
                     ScriptManager.RegisterStartupScript(pg, pg.GetType(), key, s, true);
@@ -692,6 +693,8 @@ namespace Alnovo.Web
                           {SCRIPT_KEY_SORTABLE , "~/js/ui/jquery.ui.sortable.js"}
             };
 
+            IncludeJQuery_widget(pg);
+            IncludeJQuery_mouse(pg);
             IncludeScript(pg, mapping);
         }
 
