@@ -75,6 +75,10 @@ namespace Alnovo.Tests
             var session = new CAppSession();
             session["a"] = 1;
             Assert.Equal(1, session["a"]);
+            var cache = new CAppCache();
+            cache.Add("k", 2);
+            cache.RemoveAt(0);
+            Assert.Null(cache["k"]);
         }
 
         [Fact]
@@ -116,6 +120,7 @@ namespace Alnovo.Tests
         public void C5_numbers_and_regression()
         {
             Assert.Equal(2.35m, CRounding.Round(2.346m, CRounding.RoundingEnum.Rounding_up_to_nearest_0_01));
+            Assert.Equal(2.35m, CRounding.Round(2.341m, CRounding.RoundingEnum.Rounding_up_to_nearest_0_01));
             Assert.Equal(2.34m, CRounding.Round(2.349m, CRounding.RoundingEnum.Rounding_down_to_nearest_0_01));
             Assert.Equal(78m, CCurrency.CalcLocalAmt(10m, 7.8m));
             Assert.Equal(15m, CExtraCharges.Calculate(100m, 10m, 5m));
@@ -136,6 +141,8 @@ namespace Alnovo.Tests
             string file = TempFile(".bin");
             CSerializer<CPt>.Serialize(file, new CPt { X = 7, Name = "p" });
             Assert.Equal("p", CSerializer<CPt>.Deserialize(file).Name);
+            CSerializer<CPt>.Serialize(file, new CPt { X = 9, Name = "r" });
+            Assert.Equal("r", CSerializer<CPt>.Deserialize(file).Name);
             using (var xs = new CXmlSerializer<CPt>())
             {
                 Assert.Equal(8, xs.FromString(xs.ToString(new CPt { X = 8, Name = "q" })).X);

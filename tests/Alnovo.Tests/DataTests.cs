@@ -242,6 +242,13 @@ namespace Alnovo.Tests
                 Assert.Equal(1, CCoLastID.GetNewID(cn, 7, tb));
                 Assert.Equal(2, CCoLastID.GetNewID(cn, 7, tb));
                 Assert.Equal(1, CCoLastID.GetNewID(cn, 8, tb));
+
+                // FixLastID on a table with no counter row yet continues after its highest id.
+                string tb2 = NewName();
+                CDbFuncs.ExecSql(cn, "create table " + tb2 + " (id BIGINT)");
+                CDbFuncs.ExecSql(cn, "insert into " + tb2 + " values (9)");
+                using (var ad = new CAdapter(cn, null)) CLastID.FixLastID(ad, tb2, "id");
+                Assert.Equal(10, CLastID.GetNewID(cn, tb2));
             }
         }
 
@@ -319,6 +326,11 @@ namespace Alnovo.Tests
                     Assert.Equal(new DateTime(2024, 2, 29), CSys_prop.GetPropValue<DateTime>(ad, "go_live", DateTime.MinValue));
                     Assert.Equal(7, CSys_prop.GetPropValue<int>(ad, "missing", 7));
                     Assert.Equal(2, ad.GetCount("tb_sys_prop"));
+                    // A system-level save leaves another organisation's row of the same name alone.
+                    ad.Insert(new CSys_prop { org_id = 5, prop_group = CSys_prop.PROP_GROUP_SYSTEM, prop_name = "FMT", prop_value = "org 5" });
+                    CSys_prop.SetPropValue<string>(ad, "fmt", "", "system");
+                    Assert.Equal("system", CSys_prop.GetPropValue<string>(ad, "fmt", ""));
+                    Assert.Equal(1, ad.GetCount("tb_sys_prop", "org_id=5"));
 
                     CSys_Prop_Bin.SetPropValue(ad, "logo", new byte[] { 1, 2, 0, 255 });
                     Assert.Equal(new byte[] { 1, 2, 0, 255 }, CSys_Prop_Bin.GetPropValue(ad, "logo"));

@@ -40,12 +40,19 @@ namespace Alnovo.Tests
             pool.Dispose();
 
             var got = new List<string>();
-            var q = new CThreadQueue<string>(s => { lock (got) got.Add(s); }, "test queue");
+            var q = new CThreadQueue<string>(s => { if (s == "c") Thread.Sleep(300); lock (got) got.Add(s); }, "test queue");
             q.Add("a");
             q.Add("b");
             for (int i = 0; i < 100 && got.Count < 2; i++) Thread.Sleep(20);
             q.Stop();
             Assert.Equal(new[] { "a", "b" }, got);
+            // An item added after Stop, while the thread is still busy, is processed too.
+            q.Add("c");
+            Thread.Sleep(100);
+            q.Stop();
+            q.Add("d");
+            for (int i = 0; i < 100 && got.Count < 4; i++) Thread.Sleep(20);
+            Assert.Equal(new[] { "a", "b", "c", "d" }, got);
 
             var once = new CRunOnceConcurrently();
             int runs = 0;
