@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Data.OleDb;
+using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Reflection;
@@ -227,11 +228,11 @@ namespace Alnovo.Common
 
 			if (DatePrefix == "#")
 			{
-				return DatePrefix + dt.ToString("yyyy/MM/dd") + DatePrefix;
+				return DatePrefix + dt.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture) + DatePrefix;
 			}
 			else
 			{
-				return DatePrefix + dt.ToString(sDateTimeFormat) + DatePrefix;
+				return DatePrefix + dt.ToString(sDateTimeFormat, CultureInfo.InvariantCulture) + DatePrefix;
 			}
 		}
 
@@ -240,11 +241,11 @@ namespace Alnovo.Common
 			string ret;
 			if (bIncludeTime)
 			{
-				ret = DatePrefix + dt.ToString("yyyy-MM-dd HH:mm:ss") + DatePrefix;
+				ret = DatePrefix + dt.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + DatePrefix;
 			}
 			else
 			{
-				ret = DatePrefix + dt.ToString("yyyy-MM-dd") + DatePrefix;
+				ret = DatePrefix + dt.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + DatePrefix;
 			}
 			return ret;
 		}
