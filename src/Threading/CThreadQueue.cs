@@ -68,7 +68,7 @@ namespace Alnovo.Threading
             {
                 // Stays true unless a new dispatch thread was started in this call; in that case a
                 // pulse is sent to wake the thread that is already running.
-                bool developer_mode = true;
+                bool bPulse_thread = true;
                 lock (_queue_lock_obj)
                 {
                     this._queue.Enqueue(item);
@@ -90,7 +90,7 @@ namespace Alnovo.Threading
                             this._dispatch_thread.Start();
                             // A freshly started thread checks the queue before it waits, so it needs
                             // no pulse.
-                            developer_mode = false;
+                            bPulse_thread = false;
 
                         }
                         catch (Exception ex)
@@ -106,7 +106,7 @@ namespace Alnovo.Threading
                     }
                 }
 
-                if (developer_mode)
+                if (bPulse_thread)
                 {
                     // A pulse sent while the thread is not waiting is lost. The item is still
                     // picked up, because the loop checks the queue again before it waits.
