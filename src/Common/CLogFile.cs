@@ -261,7 +261,9 @@ namespace Alnovo.Common {
                             // Waits without a timeout. Only Append or Dispose wakes the thread.
                             bool bIdle;
                             lock (_lock_obj_txt_log)
+                            {
                                 bIdle = _txt_log_queue.Count == 0;
+                            }
                             if (!_stop && bIdle)
                                 Monitor.Wait(_wait_obj);
                         }

@@ -343,7 +343,7 @@ namespace Alnovo.Web
                 // of Page.ClientScript.RegisterStartupScript(...)
                 //
                 string s;
-                var flag = HttpUtility.JavaScriptStringEncode("__startup_" + key);
+                string sFlag = HttpUtility.JavaScriptStringEncode("__startup_" + key);
 
                 if (HasScriptManager())
                 {
@@ -352,11 +352,11 @@ namespace Alnovo.Web
                         // The handler is only attached here, not called. It runs at the end or
                         // start of each asynchronous postback, so func_name must be a function
                         // reference and not a call.
-                        s = string.Format("if (!window['{1}']) {{ window['{1}'] = true; Sys.WebForms.PageRequestManager.getInstance().add_endRequest({0}); }}", func_name, flag);
+                        s = string.Format("if (!window['{1}']) {{ window['{1}'] = true; Sys.WebForms.PageRequestManager.getInstance().add_endRequest({0}); }}", func_name, sFlag);
                     }
                     else
                     {
-                        s = string.Format("if (!window['{1}']) {{ window['{1}'] = true; Sys.WebForms.PageRequestManager.getInstance().add_beginRequest({0}); }}", func_name, flag);
+                        s = string.Format("if (!window['{1}']) {{ window['{1}'] = true; Sys.WebForms.PageRequestManager.getInstance().add_beginRequest({0}); }}", func_name, sFlag);
                     }
 
                     ScriptManager.RegisterStartupScript(pg, pg.GetType(), key, s, true);
