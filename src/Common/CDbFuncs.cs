@@ -892,7 +892,7 @@ namespace Alnovo.Common
 		public static string SqlFmtFldValue(object obFldValue, Type dbType)
 		{
 			string sRet = string.Empty;
-			if (obFldValue == null)
+			if (obFldValue == null || obFldValue == DBNull.Value)
 				return "NULL";
 			switch (Type.GetTypeCode(dbType))
 			{
@@ -1114,7 +1114,7 @@ namespace Alnovo.Common
 
 		public static void UpdateDbSettings()
 		{
-			string sConn_str = CDbFuncs.GetConnStrName_BestGuess();
+			string sConn_str = CDbFuncs.GetConnStr_BestGuess();
 			if (CDbFuncs.IsJetOleDb(sConn_str) && CDbFuncs.DatePrefix != "#")
 			{
 				CDbFuncs.DatePrefix = "#";
@@ -1870,8 +1870,10 @@ namespace Alnovo.Common
 
         public static object GetFieldValue2(string sql)
         {
-            DbConnection cn = GetConn2();
-            return GetFieldValue(cn, null, sql);
+            using (DbConnection cn = GetConn2())
+            {
+                return GetFieldValue(cn, null, sql);
+            }
         }
         public static object GetFieldValue2(DbConnection cn, string sql)
         {
@@ -2093,10 +2095,9 @@ namespace Alnovo.Common
 
     public static DbCommand CreateCommand2(string sql)
 		{
-			using (DbConnection cn = GetConn2())
-			{
-				return CreateCommand(cn, null, sql);
-			}
+			// The connection stays open with the command; the caller disposes cmd.Connection.
+			DbConnection cn = GetConn2();
+			return CreateCommand(cn, null, sql);
 		}
 
 		public static DbCommand CreateCommand(DbConnection cn, string sql)
