@@ -41,12 +41,12 @@ namespace Alnovo.DB.DataLib {
         #region IDisposable Members
 
         /// <summary>
-        /// If it was not committed or rolled back, disposing commits. Callers must roll back on
-        /// error themselves.
+        /// If it was not committed or rolled back, disposing rolls back, so work left by an error
+        /// inside a using block is not kept.
         /// </summary>
         public void Dispose() {
             if (IsLocalDbTrans) {
-                Commit();
+                Rollback();
             }
         }
 
