@@ -628,7 +628,7 @@ namespace Alnovo.DB.DataLib
 
         public bool IsAutoCreateMetaInfo {
             get {
-                if (_is_auto_create_meta_info == 0) {
+                if (_is_auto_create_meta_info != 1) {
                     return false;
                 }
                 else {
