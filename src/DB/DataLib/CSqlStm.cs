@@ -474,7 +474,7 @@ namespace Alnovo.DB.DataLib
 		/// <param name="obj_sql"></param>
 		public CSql GenDeleteSql(object obj, CSql obj_sql)
 		{
-			return this.DoGenDeleteSql(obj, obj_sql, false);
+			return this.DoGenDeleteSql(obj, obj_sql, true);
 		}
 
 		/// <summary>
@@ -1581,11 +1581,12 @@ namespace Alnovo.DB.DataLib
                 {
                     if (obj_sql.SetFields[i].ParentType == null)
                     {
-                        if (i > 0)
+                        if (bAppendValueSparator)
                         {
                             this._sbSql.Append(",");
                         }
                         this._sbSql.Append(obj_sql.SetFields[i].FieldName);
+                        bAppendValueSparator = true;
                     }
                     else
                     {
