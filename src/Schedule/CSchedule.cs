@@ -252,8 +252,8 @@ namespace Alnovo.Schedule
 
         /// <summary>
         /// The steps run in a fixed order: pick the date (weekly or monthly), add the interval,
-        /// raise the time to today's run_at, then push past stop_at to a later day. Each step reads
-        /// the NextProcessTime left by the step before it. Reordering them changes the result.
+        /// raise the time to run_at on its day, then push past stop_at to a later day. Each step
+        /// reads the NextProcessTime left by the step before it. Reordering them changes the result.
         /// </summary>
         public static DateTime UpdateNextProcessTime(ISchedule obj_schedule)
         {
@@ -471,10 +471,13 @@ namespace Alnovo.Schedule
             DateTime dt_now;
             DateTime dt_run_at = obj_schedule.RunAt;
 
-            // Only the time of day of RunAt is used, placed on today's date. For example, RunAt
-            // 09:00 with next 07:10 today gives 09:00 today. A next time already after 09:00 is
-            // kept.
-            dt_now = Now(obj_schedule).Date + dt_run_at.TimeOfDay;
+            // Only the time of day of RunAt is used, placed on today's date, or on the date of the
+            // next time when that is a later day. For example, RunAt 09:00 with next 07:10 today
+            // gives 09:00 today, and with next Friday 00:00 gives Friday 09:00. A next time
+            // already after 09:00 is kept.
+            dt_now = Now(obj_schedule).Date;
+            if (obj_schedule.NextProcessTime.Date > dt_now) dt_now = obj_schedule.NextProcessTime.Date;
+            dt_now = dt_now + dt_run_at.TimeOfDay;
 
             if (obj_schedule.NextProcessTime < dt_now) // check the RunAt property
             {
@@ -489,9 +492,12 @@ namespace Alnovo.Schedule
         protected static DateTime DoProcessEndTime(ISchedule obj_schedule)
         {
             DateTime stop_at = obj_schedule.StopAt;
-            // Only the time of day of StopAt is used, on today's date. For example, StopAt 17:00
-            // with next 17:30 today moves the run to a later day at the RunAt time.
-            DateTime dt_now = Now(obj_schedule).Date + stop_at.TimeOfDay;
+            // Only the time of day of StopAt is used, on today's date, or on the date of the next
+            // time when that is a later day. For example, StopAt 17:00 with next 17:30 today moves
+            // the run to a later day at the RunAt time, while next Friday 09:00 is kept.
+            DateTime dt_now = Now(obj_schedule).Date;
+            if (obj_schedule.NextProcessTime.Date > dt_now) dt_now = obj_schedule.NextProcessTime.Date;
+            dt_now = dt_now + stop_at.TimeOfDay;
 
             if (obj_schedule.NextProcessTime > dt_now)
             {
