@@ -60,6 +60,11 @@ namespace Alnovo.Tests
 
                 Assert.Equal(1, ad.Delete(c));
                 Assert.Equal(7, SelectByName(ad, name).Single().grade);
+
+                // A query without where fields deletes by the primary key as well.
+                ad.Insert(new CCustomer { cust_name = name + "x" });
+                Assert.Equal(1, ad.Delete(n, new CSql()));
+                Assert.Single(SelectByName(ad, name + "x"));
             }
         }
 
@@ -72,6 +77,13 @@ namespace Alnovo.Tests
                 ad.BeginTrans();
                 ad.Insert(new CCustomer { cust_name = name });
                 ad.Rollback();
+                Assert.Empty(SelectByName(ad, name));
+
+                // A local transaction left by an error is rolled back when it is disposed.
+                Assert.Throws<InvalidOperationException>((Action)(() =>
+                {
+                    using (new CLocalDbTrans(ad)) { ad.Insert(new CCustomer { cust_name = name }); throw new InvalidOperationException(); }
+                }));
                 Assert.Empty(SelectByName(ad, name));
             }
         }
@@ -148,6 +160,30 @@ namespace Alnovo.Tests
                 Assert.Equal(1, CDbFuncs.ExecSql(cn, "update tb_customer set grade=4 where cust_name=" + CDbFuncs.SqlStr(name)));
                 Assert.Equal(1L, CDbFuncs.GetCount(cn, "tb_customer", "grade=4 and cust_name=" + name.ToSql()));
                 Assert.Equal(4, CDbFuncs.GetFieldValue(cn, CDbFuncs.SQLAggregateFuncEnum.agg_Max, "grade", "tb_customer", "cust_name=" + name.ToSql()).ToInt());
+
+                // A raw set field and a field of the object are joined by a comma.
+                var u = new CUpdateSql();
+                u.SetFields.Add("grade=grade+1");
+                u.SetFields.Add(typeof(CCustomer), "cust_name");
+                Assert.Equal(1, CDbFuncs.ExecSql(cn, new CSqlStm().GenUpdateSql(c, u, true).Sql));
+                using (var cmd = CDbFuncs.CreateCommand2("select grade from tb_customer where cust_name=" + name.ToSql()))
+                {
+                    Assert.Equal(5, cmd.ExecuteScalar().ToInt());
+                }
+
+                // A Jet connection string switches the date prefix.
+                string saved = CDbFuncs.GetCurrentManuallySetConnStr(), prefix = CDbFuncs.DatePrefix;
+                try
+                {
+                    CDbFuncs.SetCurrentConnStr("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=a.mdb");
+                    CDbFuncs.UpdateDbSettings();
+                    Assert.Equal("#", CDbFuncs.DatePrefix);
+                }
+                finally
+                {
+                    CDbFuncs.SetCurrentConnStr(saved);
+                    CDbFuncs.DatePrefix = prefix;
+                }
             }
         }
 
@@ -165,6 +201,15 @@ namespace Alnovo.Tests
                 var t = TestDb.GetTable("select credit, deleted_on from tb_customer_al where cust_name=@v order by credit", name);
                 Assert.Equal(new[] { 1m, 2m }, t.Rows.Cast<DataRow>().Select(r => r[0].ToDbl()));
                 Assert.True(t.Rows[1]["deleted_on"].ToDate().IsNotEmpty());
+
+                // A null field stays null in the copy.
+                var d = new CCustomer { created_by = name };
+                ad.Insert(d);
+                using (var cn = CDbFuncs.GetConn2())
+                {
+                    CDbFuncs.CopyToAuditLogTb(CDbFuncs.GetTable(cn, "select * from tb_customer where cust_id=" + d.cust_id).Rows[0], "tb_customer_al", cn, null);
+                    Assert.Equal(1, CDbFuncs.GetCount(cn, "tb_customer_al", "cust_id=" + d.cust_id + " and cust_name is null"));
+                }
             }
         }
 
@@ -385,6 +430,9 @@ namespace Alnovo.Tests
             var sum = new CSumTable<CSum>().SumAllRecords(t);
             Assert.Equal(3.75m, sum.credit);
             Assert.Equal(5, sum.grade);
+
+            // A meta info that the registry did not build drops the class' leading 'C'.
+            Assert.Equal(CAdapterFuncs.TableNamePrefix + "Sum", new CMetaInfo(typeof(CSum)).ComposeTableName(false));
 
             var dict = new CTableDictionary<CSum>(t, "cust_name");
             Assert.Equal(2.25m, dict["B"].credit);

@@ -90,6 +90,9 @@ namespace Alnovo.Tests
             Assert.Equal(new DateTime(2026, 12, 9, 11, 0, 0), Next(CSchedule.CreateDailySchedule(IntervalTypeEnum.MINUTE, 5, CTime.ToTime("11:00"), DateTime.MinValue), _now));
             Assert.Equal(new DateTime(2026, 12, 11), Next(CSchedule.CreateWeeklySchedule(IntervalTypeEnum.UNKNOWN, 0, "sun;fri", DateTime.MinValue, DateTime.MinValue), _now));
             Assert.Equal(new DateTime(2026, 12, 14), Next(CSchedule.CreateWeeklySchedule(IntervalTypeEnum.UNKNOWN, 0, "mon;tue", DateTime.MinValue, DateTime.MinValue), _now));
+            // On a later day, run_at and stop_at apply to that day.
+            Assert.Equal(new DateTime(2026, 12, 11, 9, 0, 0), Next(CSchedule.CreateWeeklySchedule(IntervalTypeEnum.UNKNOWN, 0, "sun;fri", CTime.ToTime("09:00"), DateTime.MinValue), _now));
+            Assert.Equal(new DateTime(2026, 12, 11, 9, 0, 0), Next(CSchedule.CreateWeeklySchedule(IntervalTypeEnum.UNKNOWN, 0, "sun;fri", CTime.ToTime("09:00"), CTime.ToTime("17:00")), _now));
             Assert.Equal(new DateTime(2026, 12, 20), Next(CSchedule.CreateMonthlySchedule(IntervalTypeEnum.UNKNOWN, 0, "5;20", DateTime.MinValue, DateTime.MinValue), _now));
             Assert.Equal(new DateTime(2027, 1, 2), Next(CSchedule.CreateMonthlySchedule(IntervalTypeEnum.UNKNOWN, 0, "2;5", DateTime.MinValue, DateTime.MinValue), _now));
         }
