@@ -167,6 +167,7 @@ namespace Alnovo.Tests
                 u.SetFields.Add(typeof(CCustomer), "cust_name");
                 Assert.Equal(1, CDbFuncs.ExecSql(cn, new CSqlStm().GenUpdateSql(c, u, true).Sql));
                 using (var cmd = CDbFuncs.CreateCommand2("select grade from tb_customer where cust_name=" + name.ToSql()))
+                using (cmd.Connection)
                 {
                     Assert.Equal(5, cmd.ExecuteScalar().ToInt());
                 }
